@@ -10,6 +10,7 @@ using System.Net.Mail;
 using System.Diagnostics;
 using System.IO;
 using Autodesk.Revit.UI.Selection;
+using RevitAddinJalvizo;
 
 namespace FamilyManager2020v2
 {
@@ -37,9 +38,9 @@ namespace FamilyManager2020v2
             InitializeComponent();
 
             string installpath;
-            // A non-empty FamilyNameIniPath takes precedence. An empty one falls back to the
-            // add-in's install folder.
-            if (MyVars1.singleton.FamilyNameIniPath != "")
+            // A non-empty FamilyNameIniPath takes precedence. An empty or unset one falls back to
+            // the add-in's install folder.
+            if (!string.IsNullOrEmpty(MyVars1.singleton.FamilyNameIniPath))
             {
                 installpath = MyVars1.singleton.FamilyNameIniPath; //Where the settings xml is located if passed (user profile)
             }

@@ -10,6 +10,7 @@ using System.Windows.Media.Imaging;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.DB.Architecture;
+using RevitAddinJalvizo;
 
 namespace FamilyManager2020v2
 {

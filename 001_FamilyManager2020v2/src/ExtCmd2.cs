@@ -4,6 +4,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI.Selection;
 using wf = System.Windows.Forms;
+using RevitAddinJalvizo;
 
 namespace FamilyManager2020v2
 {
@@ -39,6 +40,14 @@ namespace FamilyManager2020v2
         public Result Execute(ExternalCommandData cmdData, ref string msg, Autodesk.Revit.DB.ElementSet elemSet)
         {
             cachedCmdData = cmdData;
+            return Place(cmdData.Application, ref msg);
+        }
+
+        /// <summary>
+        /// The placement itself, also started by the pane's RequestHandler once a type is loaded.
+        /// </summary>
+        public static Result Place(UIApplication uiApp, ref string msg)
+        {
             try
             {
                 ElementId loadedElementId = MyVars1.singleton.Symb;
@@ -47,10 +56,10 @@ namespace FamilyManager2020v2
                 {
                     // These are the screen coordinates of the drawing area. For example, left 100
                     // and right 900 give x_mid 500, and top 50 and bottom 650 give y_mid 350.
-                    int top = cmdData.Application.DrawingAreaExtents.Top;
-                    int left = cmdData.Application.DrawingAreaExtents.Left;
-                    int right = cmdData.Application.DrawingAreaExtents.Right;
-                    int bottom = cmdData.Application.DrawingAreaExtents.Bottom;
+                    int top = uiApp.DrawingAreaExtents.Top;
+                    int left = uiApp.DrawingAreaExtents.Left;
+                    int right = uiApp.DrawingAreaExtents.Right;
+                    int bottom = uiApp.DrawingAreaExtents.Bottom;
                     int x_mid = left + (right - left)/2;
                     int y_mid = top + (bottom - top) / 2;
                     // The cursor is moved to the centre of the view so that the placement starts
@@ -72,7 +81,7 @@ namespace FamilyManager2020v2
                         // selects drag-drop.
                         if (dropredmine.ToUpper() == "TRUE")
                         {
-                            UIDocument uidoc = CachedUiApp.ActiveUIDocument;
+                            UIDocument uidoc = uiApp.ActiveUIDocument;
                             FamilySymbol fsym = uidoc.Document.GetElement(loadedElementId) as FamilySymbol;
                             if (uidoc.ActiveView.CanBePrinted == true)
                             {
@@ -92,7 +101,7 @@ namespace FamilyManager2020v2
                             // The cursor is set to the centre again just before the drag starts.
                             wf.Cursor.Position = new System.Drawing.Point(x_mid, y_mid);
 
-                            UIDocument uidoc = CachedUiApp.ActiveUIDocument;
+                            UIDocument uidoc = uiApp.ActiveUIDocument;
                             if (uidoc.ActiveView.CanBePrinted == true)
                             {
                                 LoadHelper.LoadedFamilyDropHandler lfHdlrSource2 = new LoadHelper.LoadedFamilyDropHandler();

@@ -211,7 +211,7 @@ namespace FamilyManager2020v2
                 {
                     return true;
                 }
-                var silentLoadOption = new SilentLoadOption();
+                var silentLoadOption = new familyloadoptions();
                 var uiDocument = uiApp.ActiveUIDocument;
                 var document1 = uiApp.ActiveUIDocument.Document;
                 if (lfInfo.Types != null && lfInfo.Types.Count > 0)
@@ -406,7 +406,7 @@ namespace FamilyManager2020v2
                 {
                     return true;
                 }
-                var silentLoadOption = new SilentLoadOption();
+                var silentLoadOption = new familyloadoptions();
                 var uiDocument = uiApp.ActiveUIDocument;
                 var document1 = uiApp.ActiveUIDocument.Document;
                 if (lfInfo.Types != null)

@@ -15,6 +15,7 @@ using Autodesk.Revit.Attributes;
 using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Navigation;
+using RevitAddinJalvizo;
 
 namespace FamilyManager2020v2
 {

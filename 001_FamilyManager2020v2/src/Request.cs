@@ -2,6 +2,15 @@ using System.Threading;
 
 namespace FamilyManager2020v2
 {
+/// <summary>
+/// What the pane asks the handler to do. None, the zero value, means nothing is pending.
+/// </summary>
+public enum RequestId
+{
+  None = 0,
+  Select = 1
+}
+
 // https://thebuildingcoder.typepad.com/blog/2014/09/planar-face-annotations-and-k-nearest-neighbour-excercise.html#8.4
 public class Request
 {

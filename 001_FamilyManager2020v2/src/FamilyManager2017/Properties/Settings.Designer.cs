@@ -1,4 +1,4 @@
-namespace FamilyManager2017.Properties {
+namespace FamilyManager2020v2.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

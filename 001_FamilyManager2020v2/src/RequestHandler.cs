@@ -1,0 +1,38 @@
+using System;
+using Autodesk.Revit.UI;
+
+namespace FamilyManager2020v2
+{
+    /// <summary>
+    /// Runs the pane's requests in Revit's API context. For Select it loads the type chosen from
+    /// the family that the pane put into MyVars1, then starts its placement as ExtCmd2 does.
+    /// </summary>
+    public class RequestHandler : IExternalEventHandler
+    {
+        private Request m_request = new Request();
+
+        public Request Request
+        {
+            get { return m_request; }
+        }
+
+        public String GetName()
+        {
+            return "Family Manager request handler";
+        }
+
+        public void Execute(UIApplication uiapp)
+        {
+            switch (Request.Take())
+            {
+                case RequestId.Select:
+                    LoadHelper.LoadInActiveDocuemnt(uiapp, new LoaderFileInfo { Path = MyVars1.singleton.FamilyFolder }, true, true);
+                    string msg = "";
+                    ExtCmd2.Place(uiapp, ref msg);
+                    break;
+                default:
+                    break;
+            }
+        }
+    }
+}
