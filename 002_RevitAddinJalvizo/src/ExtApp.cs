@@ -93,7 +93,7 @@ namespace RevitAddinJalvizo
 
             if (!valid)
             {
-                Register form = new Register();
+                Register form = new Register(RevitAddinJalvizo.Properties.Settings.Default);
                 DialogResult res = form.ShowDialog();
 
                 if (res == System.Windows.Forms.DialogResult.OK)

@@ -161,6 +161,8 @@ namespace RevitAddinJalvizo
                         wpf.MCSSC.IsChecked = true;
                     else if (defType == "MCCA")
                         wpf.MCCA.IsChecked = true;
+                    else if (defType == "MCFJC")
+                        wpf.MCFJC.IsChecked = true;
 
 
                 }
@@ -182,6 +184,8 @@ namespace RevitAddinJalvizo
                         type = "MCSSC";
                     else if (true == wpf.MCCA.IsChecked)
                         type = "MCCA";
+                    else if (true == wpf.MCFJC.IsChecked)
+                        type = "MCFJC";
 
                     if (true == wpf.DIV1.IsChecked)
                         divider = 1;

@@ -16,6 +16,8 @@ namespace Autodesk.Revit.DB
         OST_DuctCurves = -2008000,
         OST_DuctFitting = -2008010,
         OST_DuctAccessory = -2008016,
+        OST_DuctSystem = -2008015,
+        OST_Materials = -2000700,
         OST_CableTray = -2008130,
         OST_CableTrayFitting = -2008126,
         OST_Schedules = -2000573,
@@ -32,6 +34,10 @@ namespace Autodesk.Revit.DB
         RBS_CURVE_WIDTH_PARAM = -1140136,
         RBS_CURVE_LENGTH_PARAM = -1140108,
         RBS_START_DIMENSION_COMMONUSE_NAME = -1140220,
+        ELEM_FAMILY_AND_TYPE_PARAM = -1002052,
+        RBS_DUCT_SYSTEM_TYPE_PARAM = -1140326,
+        RBS_SYSTEM_NAME_PARAM = -1140325,
+        RBS_START_LEVEL_PARAM = -1140360,
     }
 
     /// <summary>The names Revit's UI gives the built-in categories; a family file names its category this way.</summary>
@@ -48,6 +54,8 @@ namespace Autodesk.Revit.DB
             { BuiltInCategory.OST_DuctCurves, "Ducts" },
             { BuiltInCategory.OST_DuctFitting, "Duct Fittings" },
             { BuiltInCategory.OST_DuctAccessory, "Duct Accessories" },
+            { BuiltInCategory.OST_DuctSystem, "Duct Systems" },
+            { BuiltInCategory.OST_Materials, "Materials" },
             { BuiltInCategory.OST_CableTray, "Cable Trays" },
             { BuiltInCategory.OST_CableTrayFitting, "Cable Tray Fittings" },
             { BuiltInCategory.OST_Schedules, "Schedules" },

@@ -33,7 +33,7 @@ namespace Autodesk.Revit.StandIn
         /// <summary>The buttons the add-ins put on the ribbon.</summary>
         public static IEnumerable<PushButton> Buttons(UIControlledApplication uiCApp)
         {
-            return uiCApp.panels.SelectMany(p => p.items).OfType<PushButton>();
+            return uiCApp.panels.SelectMany(p => p.items).SelectMany(i => i is SplitButton ? ((SplitButton)i).GetItems().Cast<RibbonItem>() : new[] { i }).OfType<PushButton>();
         }
 
         public static void Initialized(UIControlledApplication uiCApp, UIApplication uiApp)

@@ -48,6 +48,7 @@ namespace RevitHost
                     Console.WriteLine("Loading " + className + " from " + assembly);
                     try
                     {
+                        uiCApp.ActiveAddInId = new AddInId(new Guid((string)addIn.Element("AddInId")));
                         IExternalApplication app = (IExternalApplication)Assembly.LoadFrom(assembly).GetType(className, true).GetConstructor(Type.EmptyTypes).Invoke(null);
                         apps.Add(app);
                         Console.WriteLine(className + ".OnStartup: " + app.OnStartup(uiCApp));
