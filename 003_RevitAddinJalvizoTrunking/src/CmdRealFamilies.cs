@@ -13,6 +13,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
+using RevitAddinJalvizo;
 
 #endregion
 

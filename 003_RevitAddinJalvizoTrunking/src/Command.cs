@@ -189,6 +189,28 @@ namespace RevitAddinJalvizoTrunking
                         {
                             return Result.Cancelled;
                         }
+                        SwapOptions(doc, app, deflist, adds, sp);
+                    }
+                    else
+                    {
+                        System.Windows.MessageBox.Show("Cannot identify Trunking system");
+                        return Result.Failed;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                message = ex.Message;
+                return Result.Failed;
+            }
+            return Result.Succeeded;
+        }
+        /// <summary>
+        /// Rewrites the last two dash-separated segments of "Jalvizo Spec" on every part with the
+        /// numeric code adds and the letters sp, and runs the updaters' MOD path on each part.
+        /// </summary>
+        protected static void SwapOptions(Document doc, Autodesk.Revit.ApplicationServices.Application app, List<ElementId> deflist, string adds, string sp)
+        {
                         // All edits share one transaction. If an exception leaves it uncommitted,
                         // disposing it rolls back every part already changed.
                         using (Transaction t = new Transaction(doc))
@@ -281,27 +303,13 @@ namespace RevitAddinJalvizoTrunking
                             }
                             t.Commit();
                         }
-                    }
-                    else
-                    {
-                        System.Windows.MessageBox.Show("Cannot identify Trunking system");
-                        return Result.Failed;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                message = ex.Message;
-                return Result.Failed;
-            }
-            return Result.Succeeded;
         }
         /// <summary>
         /// Returns true only if every part that has a "Jalvizo Spec" value starts with words[0].
         /// Parts without the parameter or without a value are skipped, and an empty list gives
         /// true.
         /// </summary>
-        private bool allsame(List<ElementId> ids, string[] words, Document doc)
+        protected bool allsame(List<ElementId> ids, string[] words, Document doc)
         {
             bool allsame = true;
             string spec = words[0];
@@ -349,7 +357,7 @@ namespace RevitAddinJalvizoTrunking
         /// Shows UserControl3 and returns { letters, numeric code }. If the dialog is not
         /// confirmed, { "No", "000W" } is returned.
         /// </summary>
-        private string[] swdlg(string[] words)
+        protected string[] swdlg(string[] words)
         {
             string fa = "No";
             string fs = "000W";

@@ -488,8 +488,8 @@ namespace RevitAddinJalvizoTrunking
                 }
                 if (szstr == "MTS4")
                 {
-                  ExtApp.addclipsLen(elem.Id, doc, "MTDS4", "(A)", 1, 6, "Fitting", desc, nn);
-                  ExtApp.addclipsLen(elem.Id, doc, "MTDS4", "(A)", 1, 7, "Fitting", desc, nn);
+                  ExtApp.addclipsLen(elem.Id, doc, "MTSJ4", "(A)", 1, 6, "Fitting", desc, nn);
+                  ExtApp.addclipsLen(elem.Id, doc, "MTSJ4", "(A)", 1, 7, "Fitting", desc, nn);
                 }
               }
 

@@ -13,7 +13,7 @@ using Autodesk.Revit.Attributes;
 
 using System.Xml;
 
-using RevitAddinJalvizoTrunking.Tools;
+using RevitAddinJalvizo;
 using Microsoft.Win32;
 using Autodesk.Windows;
 using WinForm = System.Windows.Forms;
@@ -418,7 +418,7 @@ namespace RevitAddinJalvizoTrunking
 
             FilteredElementCollector collector = new FilteredElementCollector(doc).OfClass(typeof(Family));
 
-            SilentLoadOption loadOptions = new SilentLoadOption();
+            FamilyManager2020v2.familyloadoptions loadOptions = new FamilyManager2020v2.familyloadoptions();
             foreach (string depfile in depFamList)
             {
                 string nstr = Path.GetFileNameWithoutExtension(depfile);
@@ -633,7 +633,7 @@ namespace RevitAddinJalvizoTrunking
 
                 if (!auth)
                 {
-                    Register sf = new Register();
+                    Register sf = new Register(Properties.Settings.Default);
                     WinForm.DialogResult res;
                     res = sf.ShowDialog();
                     if (res == WinForm.DialogResult.OK)
@@ -1060,7 +1060,7 @@ namespace RevitAddinJalvizoTrunking
 
             // Create Push button for Export to Excel
             PushButtonData bb = new PushButtonData(
-            "JalvizoCableTrunkingExcel", "Jalvizo Enquiry\r\nExport to Excel", Assembly.GetExecutingAssembly().Location, "RevitAddinJalvizoTrunking.ExtCmd5"
+            "JalvizoCableTrunkingExcel", "Jalvizo Enquiry\r\nExport to Excel", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "RevitAddinJalvizo.dll"), "RevitAddinJalvizo.ExtCmd5"
             );
 
             PushButton pbb = ribbonPanel.AddItem(bb) as PushButton;
@@ -1071,7 +1071,7 @@ namespace RevitAddinJalvizoTrunking
 
             // Create Push button for Open in Excel
             PushButtonData bb1 = new PushButtonData(
-            "JalvizoCableTrunkingExcelOpen", "Open Jalvizo\r\nEnquiry", Assembly.GetExecutingAssembly().Location, "RevitAddinJalvizoTrunking.ExtCmd6"
+            "JalvizoCableTrunkingExcelOpen", "Open Jalvizo\r\nEnquiry", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "RevitAddinJalvizo.dll"), "RevitAddinJalvizo.ExtCmd6"
             );
 
             PushButton pbb1 = ribbonPanel.AddItem(bb1) as PushButton;
@@ -1196,7 +1196,7 @@ namespace RevitAddinJalvizoTrunking
                     List<string> strin1 = getsizesstr(res, opt);
                     if (strin1 != null)
                     {
-                        ExtCmd1.test(uiApp, "JALVIZO_Trunking_" + res, natRoutId, res, strin1, sysTypeId);
+                        ExtCmd1.PlaceTrunkingDuct(uiApp, "JALVIZO_Trunking_" + res, natRoutId, res, strin1, sysTypeId);
                     }
                     else
                     {

@@ -13,6 +13,7 @@ namespace RevitAddinJalvizoTrunking
     using Autodesk.Revit.DB.Electrical;
     using Autodesk.Revit.DB.Mechanical;
     using Autodesk.Revit.UI;
+    using Press = FamilyManager2020v2.Page1.Press;
 
     #region class ExtCmd1
     /// <summary>
