@@ -5,6 +5,7 @@ using Autodesk.Revit.StandIn;
 using Autodesk.Revit.UI;
 using RevitAddinJalvizo;
 using Xunit;
+using Tests.Shared;
 
 namespace FamilyManager2020v2.Tests
 {
@@ -22,7 +23,7 @@ namespace FamilyManager2020v2.Tests
             ExtApp.paneId = new DockablePaneId(Guid.NewGuid());
             new UIControlledApplication(new ControlledApplication()).RegisterDockablePane(ExtApp.paneId, "Family Manager v2", null);
             string msg;
-            Assert.Equal(Result.Succeeded, Session.Run(new ExtCmd(), uiApp, out msg));
+            Assert.Equal(Result.Succeeded, Commands.Run(new ExtCmd(), uiApp, out msg));
             Assert.True(uiApp.GetDockablePane(ExtApp.paneId).IsShown());
         }
 
@@ -32,7 +33,7 @@ namespace FamilyManager2020v2.Tests
             UIApplication uiApp = Session.Start();
             Result result = Result.Succeeded;
             string msg;
-            string shown = Session.Console(() => result = Session.Run(new ExtCmd2(), uiApp, out msg));
+            string shown = Commands.Console(() => result = Commands.Run(new ExtCmd2(), uiApp, out msg));
             Assert.Equal(Result.Failed, result);
             Assert.Contains("No Symbol Passed", shown);
         }
@@ -47,12 +48,12 @@ namespace FamilyManager2020v2.Tests
             FamilySymbol symbol = Session.LoadType(uiApp, "Single Door", "915 x 2134mm");
             MyVars1.singleton.Symb = symbol.Id;
             string msg;
-            Assert.Equal(Result.Succeeded, Session.Run(new ExtCmd2(), uiApp, out msg));
+            Assert.Equal(Result.Succeeded, Commands.Run(new ExtCmd2(), uiApp, out msg));
             Assert.Same(symbol, uiApp.ActiveUIDocument.PlacementType);
             try
             {
                 DropOff("FALSE");
-                Assert.Equal(Result.Succeeded, Session.Run(new ExtCmd2(), uiApp, out msg));
+                Assert.Equal(Result.Succeeded, Commands.Run(new ExtCmd2(), uiApp, out msg));
                 Assert.Equal(symbol.Id, UIApplication.DragData);
             }
             finally
@@ -66,7 +67,7 @@ namespace FamilyManager2020v2.Tests
         {
             UIApplication uiApp = Session.Start();
             string msg;
-            Assert.Equal(Result.Succeeded, Session.Run(new ExtCmd99(), uiApp, out msg));
+            Assert.Equal(Result.Succeeded, Commands.Run(new ExtCmd99(), uiApp, out msg));
             Assert.Same(uiApp, MyVars1.singleton.UIAPP);
             Assert.Same(uiApp, MyVars1.singleton.COMMANDDATA.Application);
             Assert.Same(uiApp.ActiveUIDocument.Document, MyVars1.singleton.doc);

@@ -34,20 +34,5 @@ namespace FamilyManager2020v2.Tests
             return symbol;
         }
 
-        public static Result Run(IExternalCommand command, UIApplication uiApp, out string message)
-        {
-            message = "";
-            return command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
-        }
-
-        public static string Console(Action action)
-        {
-            TextWriter old = System.Console.Out;
-            StringWriter capture = new StringWriter();
-            System.Console.SetOut(capture);
-            try { action(); }
-            finally { System.Console.SetOut(old); }
-            return capture.ToString();
-        }
     }
 }

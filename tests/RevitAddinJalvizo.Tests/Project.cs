@@ -5,6 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.StandIn;
 using Autodesk.Revit.UI;
+using Tests.Shared;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -71,18 +72,9 @@ namespace RevitAddinJalvizo.Tests
         {
             string message = "";
             Result result = Result.Failed;
-            shown = Console(() => result = command.Execute(new ExternalCommandData(UiApp), ref message, new ElementSet()));
+            shown = Commands.Console(() => result = command.Execute(new ExternalCommandData(UiApp), ref message, new ElementSet()));
             return result;
         }
 
-        public static string Console(Action action)
-        {
-            TextWriter old = System.Console.Out;
-            StringWriter capture = new StringWriter();
-            System.Console.SetOut(capture);
-            try { action(); }
-            finally { System.Console.SetOut(old); }
-            return capture.ToString();
-        }
     }
 }

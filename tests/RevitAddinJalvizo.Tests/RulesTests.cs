@@ -3,6 +3,7 @@ using System.Xml;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Xunit;
+using Tests.Shared;
 
 namespace RevitAddinJalvizo.Tests
 {
@@ -55,7 +56,7 @@ namespace RevitAddinJalvizo.Tests
             Assert.Equal(-20, ((LocationPoint)first.Location).Point.Z, 6);
             Assert.Equal(1000 / 304.8, ((LocationPoint)first.Location).Point.X, 6);
 
-            string shown = Project.Console(() => p.Clips(tray.Id, "MCX(A)", 1));
+            string shown = Commands.Console(() => p.Clips(tray.Id, "MCX(A)", 1));
             Assert.Contains("Family 'MCX(A)' not found.", shown);
             Assert.Equal(3, p.ClipsOf(tray.Id));
 

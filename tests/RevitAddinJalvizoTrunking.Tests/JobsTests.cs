@@ -3,6 +3,7 @@ using System.Reflection;
 using Autodesk.Revit.StandIn;
 using Autodesk.Revit.UI;
 using Xunit;
+using Tests.Shared;
 
 namespace RevitAddinJalvizoTrunking.Tests
 {
@@ -13,13 +14,13 @@ namespace RevitAddinJalvizoTrunking.Tests
         {
             UIApplication uiApp = Host.NewSession();
             string msg;
-            Assert.Equal(Result.Succeeded, Trunking.Run(new SwapDef(), uiApp, out msg));
+            Assert.Equal(Result.Succeeded, Commands.Run(new SwapDef(), uiApp, out msg));
             Assert.Equal("MT60", Trunking.Setting("Type"));
             Assert.Equal("MT60", Trunking.Setting("TypeSt"));
 
             uiApp.ActiveUIDocument = null;
             Result result = Result.Succeeded;
-            string shown = Trunking.Console(() => result = Trunking.Run(new SwapDef(), uiApp, out msg));
+            string shown = Commands.Console(() => result = Commands.Run(new SwapDef(), uiApp, out msg));
             Assert.Equal(Result.Failed, result);
             Assert.Contains("There's no active document in Revit.", shown);
         }
@@ -34,7 +35,7 @@ namespace RevitAddinJalvizoTrunking.Tests
             {
                 Result result = Result.Failed;
                 string msg;
-                string shown = Trunking.Console(() => result = Trunking.Run(new ExtCmd7(), Host.NewSession(), out msg));
+                string shown = Commands.Console(() => result = Commands.Run(new ExtCmd7(), Host.NewSession(), out msg));
                 Assert.Equal(Result.Succeeded, result);
                 Assert.Contains("Help.html Not found.", shown);
             }
@@ -57,7 +58,7 @@ namespace RevitAddinJalvizoTrunking.Tests
             uiApp.ActiveUIDocument.Document.PathName = Path.Combine(Path.GetTempPath(), "Trunking.rvt");
             Result result = Result.Succeeded;
             string msg;
-            string shown = Trunking.Console(() => result = Trunking.Run(Button("RevitAddinJalvizo.ExtCmd5"), uiApp, out msg));
+            string shown = Commands.Console(() => result = Commands.Run(Button("RevitAddinJalvizo.ExtCmd5"), uiApp, out msg));
             Assert.Equal(Result.Failed, result);
             Assert.Contains("Enquiry Schedule - Not found.", shown);
         }
@@ -70,7 +71,7 @@ namespace RevitAddinJalvizoTrunking.Tests
             uiApp.ActiveUIDocument.Document.PathName = path;
             Result result = Result.Failed;
             string msg;
-            string shown = Trunking.Console(() => result = Trunking.Run(Button("RevitAddinJalvizo.ExtCmd6"), uiApp, out msg));
+            string shown = Commands.Console(() => result = Commands.Run(Button("RevitAddinJalvizo.ExtCmd6"), uiApp, out msg));
             Assert.Equal(Result.Succeeded, result);
             Assert.Contains(path + ".xlsx Not found.", shown);
         }

@@ -7,6 +7,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using Xunit;
+using Tests.Shared;
 
 namespace RevitAddinJalvizoTrunking.Tests
 {
@@ -55,7 +56,7 @@ namespace RevitAddinJalvizoTrunking.Tests
             }
             Assert.Equal("MTD4FTU~3", ExtApp.getsizesnode("MTD4", "FlatTeeUp~3")["PtNo"].InnerText);
             XmlNode missing = new XmlDocument();
-            string shown = Trunking.Console(() => missing = ExtApp.getsizesnode("MM1", "FlatTeeUp~3"));
+            string shown = Commands.Console(() => missing = ExtApp.getsizesnode("MM1", "FlatTeeUp~3"));
             Assert.Null(missing);
             Assert.Contains("Fitting not found in xml file.", shown);
         }
@@ -123,7 +124,7 @@ namespace RevitAddinJalvizoTrunking.Tests
             Document doc = uiApp.ActiveUIDocument.Document;
             Duct duct = Trunking.Duct(doc, "JALVIZO_Trunking_MM1", 5, "MM1-000W-");
             bool ok = true;
-            string shown = Trunking.Console(() =>
+            string shown = Commands.Console(() =>
             {
                 using (Transaction t = new Transaction(doc, "Swap Trunking"))
                 {

@@ -79,22 +79,6 @@ namespace RevitAddinJalvizoTrunking.Tests
             }
         }
 
-        public static Result Run(IExternalCommand command, UIApplication uiApp, out string message)
-        {
-            message = "";
-            return command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
-        }
-
-        public static string Console(Action action)
-        {
-            TextWriter old = System.Console.Out;
-            StringWriter capture = new StringWriter();
-            System.Console.SetOut(capture);
-            try { action(); }
-            finally { System.Console.SetOut(old); }
-            return capture.ToString();
-        }
-
         /// <summary>A user setting of the add-in (its Settings class is internal).</summary>
         public static string Setting(string name)
         {

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace Tests.Shared
+{
+    /// <summary>Runs a command as the host does, and catches what is shown on the console.</summary>
+    static class Commands
+    {
+        public static Result Run(IExternalCommand command, UIApplication uiApp, out string message)
+        {
+            message = "";
+            return command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
+        }
+
+        public static string Console(Action action)
+        {
+            TextWriter old = System.Console.Out;
+            StringWriter capture = new StringWriter();
+            System.Console.SetOut(capture);
+            try { action(); }
+            finally { System.Console.SetOut(old); }
+            return capture.ToString();
+        }
+    }
+}
