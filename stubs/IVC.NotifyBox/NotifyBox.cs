@@ -9,35 +9,6 @@ namespace IVC.NotifyBox.ViewModel.Enums
     public enum NotificationDuration { ShortDuration, Medium, Long }
 }
 
-namespace IVC.NotifyBox
-{
-    using IVC.NotifyBox.ViewModel.Enums;
-
-    /// <summary>One notification as it is shown.</summary>
-    public class Notification
-    {
-        public Notification(string title, string message, NotificationIcon icon, NotificationDuration duration, System.Drawing.Rectangle area)
-        {
-            Title = title;
-            Message = message;
-            Icon = icon;
-            Duration = duration;
-            Area = area;
-        }
-
-        public string Title { get; private set; }
-        public string Message { get; private set; }
-        public NotificationIcon Icon { get; private set; }
-        public NotificationDuration Duration { get; private set; }
-        public System.Drawing.Rectangle Area { get; private set; }
-
-        public override string ToString()
-        {
-            return "[NotifyBox " + Icon + ", " + Duration + "] " + Title + ": " + Message.Replace("\n", " ").Replace("\t", " ");
-        }
-    }
-}
-
 namespace IVC.NotifyBox.Controls
 {
     using IVC.NotifyBox.ViewModel.Enums;
@@ -47,7 +18,7 @@ namespace IVC.NotifyBox.Controls
         /// <summary>Shows the notification over the area given; does not wait for it.</summary>
         public static void Show(string title, string message, NotificationIcon icon, NotificationDuration duration, System.Drawing.Rectangle area)
         {
-            Console.WriteLine(new Notification(title, message, icon, duration, area));
+            Console.WriteLine("[NotifyBox " + icon + ", " + duration + "] " + title + ": " + message.Replace("\n", " ").Replace("\t", " "));
         }
     }
 }

@@ -7,10 +7,7 @@ namespace Autodesk.Revit.DB.Electrical
 {
     public class CableTrayType : ElementType
     {
-        private string familyName = "Cable Tray with Fittings";
-        public override string FamilyName { get { return familyName; } }
-        /// <summary>The system family the type belongs to (the host's part).</summary>
-        public void SetFamilyName(string name) { familyName = name; }
+        public override string FamilyName { get { return "Cable Tray with Fittings"; } }
     }
 
     public class CableTray : MEPCurve

@@ -35,13 +35,12 @@ namespace Autodesk.Revit.DB
     /// <summary>A shared parameter file (Revit's tab-separated text: GROUP and PARAM lines).</summary>
     public class DefinitionFile
     {
-        public string Filename { get; private set; }
         public List<DefinitionGroup> Groups { get; } = new List<DefinitionGroup>();
 
         internal static DefinitionFile Open(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) return null;
-            DefinitionFile file = new DefinitionFile { Filename = path };
+            DefinitionFile file = new DefinitionFile();
             Dictionary<string, DefinitionGroup> groups = new Dictionary<string, DefinitionGroup>();
             foreach (string[] f in File.ReadAllLines(path).Select(l => l.Split('\t')))
             {
@@ -59,7 +58,6 @@ namespace Autodesk.Revit.DB
     public class CategorySet : IEnumerable
     {
         private readonly List<Category> items = new List<Category>();
-        public int Size { get { return items.Count; } }
         public bool Insert(Category c) { if (Contains(c)) return false; items.Add(c); return true; }
         public bool Contains(Category c) { return items.Any(i => i.Id == c.Id); }
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
@@ -90,9 +88,7 @@ namespace Autodesk.Revit.DB
         private readonly List<KeyValuePair<Definition, Binding>> entries = new List<KeyValuePair<Definition, Binding>>();
         internal BindingMap(Document doc) { this.doc = doc; }
 
-        public int Size { get { return entries.Count; } }
         public bool Contains(Definition key) { return entries.Any(e => e.Key.Name == key.Name); }
-        public Binding get_Item(Definition key) { return entries.Where(e => e.Key.Name == key.Name).Select(e => e.Value).FirstOrDefault(); }
 
         public bool Insert(Definition key, Binding item) { return Insert(key, item, BuiltInParameterGroup.PG_DATA); }
 

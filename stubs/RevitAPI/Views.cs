@@ -30,9 +30,7 @@ namespace Autodesk.Revit.DB
         public string GetCellText(SectionType sectionType, int row, int column)
         {
             List<string[]> rows = new List<string[]>();
-            if (sectionType == SectionType.Header)
-                rows.Add(new[] { Name });
-            else if (sectionType == SectionType.Body)
+            if (sectionType == SectionType.Body)
             {
                 rows.Add(Fields.ToArray());
                 rows.Add(Fields.Select(f => "").ToArray());

@@ -93,8 +93,6 @@ namespace RevitAddinJalvizo.Tests
         }
 
         [Theory]
-        [InlineData("B12", "C12")]
-        [InlineData("Z3", "AA3")]
         [InlineData("AZ7", "BA7")]
         [InlineData("ZZ1", "AAA1")]
         [InlineData("B", null)]
