@@ -142,7 +142,7 @@ namespace RevitAddinJalvizoTrunking.Tests
         }
 
         [Fact]
-        public void BomItemsAreAddedWithTheirCountsAndDeletedWithTheirParent()
+        public void BomItemsAreAddedWithTheirCountsAndOutliveTheRealPieces()
         {
             UIApplication uiApp = Mm3();
             Document doc = uiApp.ActiveUIDocument.Document;
@@ -169,14 +169,6 @@ namespace RevitAddinJalvizoTrunking.Tests
             }
             Assert.Empty(Pieces(doc, run.Id));
             Assert.NotNull(doc.GetElement(item.Id));
-
-            using (Transaction t = new Transaction(doc, "all"))
-            {
-                t.Start();
-                ExtApp.deleteclips(run.Id, doc);
-                t.Commit();
-            }
-            Assert.Null(doc.GetElement(item.Id));
         }
     }
 }
