@@ -62,9 +62,6 @@ namespace Autodesk.Revit.DB
             set { Move(value - Point); }
         }
 
-        /// <summary>The angle of the instance's X axis about Z, in radians.</summary>
-        public double Rotation { get { return Math.Atan2(owner.transform.BasisX.Y, owner.transform.BasisX.X); } }
-
         public override bool Move(XYZ translation)
         {
             owner.SetTransform(Transform.CreateTranslation(translation).Multiply(owner.transform));
@@ -181,12 +178,6 @@ namespace Autodesk.Revit.DB
             if (e == null || e.Location == null) throw new Exceptions.ArgumentException("The element cannot be rotated.");
             e.Location.Rotate(axis, angle);
         }
-
-        public static void MoveElement(Document document, ElementId elementId, XYZ translation)
-        {
-            document.RequireTransaction();
-            document.GetElement(elementId).Location.Move(translation);
-        }
     }
 
     public enum PartType { Undefined, Normal, Elbow, Tee, Cross, Transition, Union, Cap, TapPerpendicular, TapAdjustable, Wye, MultiPort, EndCap, PanelBoard, JunctionBox }
@@ -211,7 +202,6 @@ namespace Autodesk.Revit.DB
         public Element Host { get; internal set; }
         public XYZ HandOrientation { get { return transform.BasisX; } }
         public XYZ FacingOrientation { get { return transform.BasisY; } }
-        public Transform GetTransform() { return new Transform(transform); }
 
         /// <summary>The connectors of the family, for MEP families; null for others.</summary>
         public MEPModel MEPModel { get; internal set; }
@@ -328,21 +318,6 @@ namespace Autodesk.Revit.DB
             Parameter size = Owner.get_Parameter(p);
             return size == null ? 0 : size.AsDouble();
         }
-
-        public void ConnectTo(Connector other)
-        {
-            if (!refs.Contains(other)) refs.Add(other);
-            if (!other.refs.Contains(this)) other.refs.Add(this);
-            MEPSystem.Join(Owner, other.Owner);
-        }
-
-        public void DisconnectFrom(Connector other)
-        {
-            refs.Remove(other);
-            other.refs.Remove(this);
-        }
-
-        public bool IsConnectedTo(Connector other) { return refs.Contains(other); }
     }
 
     public class ConnectorManager
@@ -360,18 +335,6 @@ namespace Autodesk.Revit.DB
                 return set;
             }
         }
-
-        public ConnectorSet UnusedConnectors
-        {
-            get
-            {
-                ConnectorSet set = new ConnectorSet();
-                foreach (Connector c in connectors.Where(c => !c.IsConnected)) set.Insert(c);
-                return set;
-            }
-        }
-
-        public Connector Lookup(int index) { return connectors.FirstOrDefault(c => c.Id == index); }
     }
 
     public class ConnectorSet : IEnumerable

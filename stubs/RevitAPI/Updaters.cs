@@ -65,7 +65,6 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetAddedElementIds() { return added; }
         public ICollection<ElementId> GetModifiedElementIds() { return modified; }
         public ICollection<ElementId> GetDeletedElementIds() { return deleted; }
-        public bool IsChangeTriggered(ElementId id, ChangeType type) { return modified.Contains(id); }
     }
 
     public static class UpdaterRegistry
