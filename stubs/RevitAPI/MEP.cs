@@ -234,14 +234,13 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// A connector of an MEP curve (at an end of its line, facing out) or of a family instance
-    /// (at a point of the family, carried by the instance's transform). Connected connectors
-    /// refer to each other.
+    /// (at a point of the family, carried by the instance's transform). Nothing the add-ins call
+    /// connects two connectors, so none is connected here.
     /// </summary>
     public class Connector
     {
         private readonly int end;
         private readonly XYZ local;
-        internal readonly List<Connector> refs = new List<Connector>();
 
         internal Connector(Element owner, int id, int end, XYZ local, string description, Domain domain)
         {
@@ -260,17 +259,8 @@ namespace Autodesk.Revit.DB
         public Domain Domain { get; private set; }
         public ConnectorType ConnectorType { get; private set; }
         public ConnectorManager ConnectorManager { get { return Owner is MEPCurve ? ((MEPCurve)Owner).ConnectorManager : ((FamilyInstance)Owner).MEPModel.ConnectorManager; } }
-        public bool IsConnected { get { return refs.Count > 0; } }
-
-        public ConnectorSet AllRefs
-        {
-            get
-            {
-                ConnectorSet set = new ConnectorSet();
-                foreach (Connector c in refs) set.Insert(c);
-                return set;
-            }
-        }
+        public bool IsConnected { get { return false; } }
+        public ConnectorSet AllRefs { get { return new ConnectorSet(); } }
 
         public XYZ Origin { get { return CoordinateSystem.Origin; } }
 
@@ -304,7 +294,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        /// <summary>The system of the owner (ducts and fittings join their system through their connections).</summary>
+        /// <summary>The system of the owner (the one that holds it as a member).</summary>
         public MEPSystem MEPSystem { get { return MEPSystem.Of(Owner); } }
 
         public double Width { get { return Size(BuiltInParameter.RBS_CURVE_WIDTH_PARAM); } }
@@ -402,8 +392,8 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>
-    /// A system of connected MEP elements. Elements are the members; a member's system is the one
-    /// that holds it, and connecting two members of different systems joins them into one.
+    /// A system of MEP elements. Elements are the members; a member's system is the one that holds
+    /// it, and adding a member of another system joins the two systems into one.
     /// </summary>
     public class MEPSystem : Element
     {

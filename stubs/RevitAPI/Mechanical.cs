@@ -1,8 +1,8 @@
 // Stand-in for the Revit API's ducts and duct systems (Autodesk.Revit.DB.Mechanical: Duct, DuctType,
 // MechanicalSystem, MechanicalSystemType, Space; Autodesk.Revit.DB.Plumbing.PipingSystem), system
 // and curve types, the document's default types (routing defaults), and materials.
-// Duct.Create puts the new duct in a system of its own, named after its system type; connecting it
-// to other elements joins their systems (MEP.cs).
+// Duct.Create puts the new duct in a system of its own, named after its system type; adding it to
+// another system (MEPSystem.Add, MEP.cs) joins the two.
 using System.Collections.Generic;
 using System.Linq;
 
