@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace RevitAddinJalvizo
@@ -39,10 +40,11 @@ namespace RevitAddinJalvizo
             CancelButton = cancel;
         }
 
+        // A plain number written in digits; double.TryParse alone would also take "NaN" and "Infinity".
         public static bool IsNumeric(string text)
         {
             double d;
-            return double.TryParse(text, out d);
+            return text.Length > 0 && text.All(c => char.IsDigit(c) || c == '.') && double.TryParse(text, out d);
         }
 
         private void Accept()

@@ -92,6 +92,21 @@ namespace RevitAddinJalvizo.Tests
             Assert.Null(ExtCmd4.GetBinding(map, "Code"));
         }
 
+        [Fact]
+        public void LicenceCodeHalvesMustBePlainNumbers()
+        {
+            Assert.True(Register.IsNumeric("24690"));
+            foreach (string half in new[] { "NaN", "Infinity", "-1", "1e5", "" })
+                Assert.False(Register.IsNumeric(half), half);
+        }
+
+        [Fact]
+        public void CouplerSettingStartsAtTheMcqcFallback()
+        {
+            var settings = (System.Configuration.ApplicationSettingsBase)typeof(ExtApp).Assembly.GetType("RevitAddinJalvizo.Properties.Settings").GetProperty("Default").GetValue(null);
+            Assert.Equal("MCQC", settings["Type"]);
+        }
+
         [Theory]
         [InlineData("AZ7", "BA7")]
         [InlineData("ZZ1", "AAA1")]

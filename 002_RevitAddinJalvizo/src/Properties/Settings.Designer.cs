@@ -27,7 +27,7 @@ namespace RevitAddinJalvizo.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("MCQC")]
         public string Type {
             get {
                 return ((string)(this["Type"]));
