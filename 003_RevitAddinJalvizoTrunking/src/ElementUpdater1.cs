@@ -899,16 +899,16 @@ namespace RevitAddinJalvizoTrunking
             string udesc = curNode["Desc"].FirstChild.Value;         
 
 
-            if (opts.Contains('M'))
-            {
-              pp1 = pp1 + "AM";
-              udesc = udesc + " Antimicrobial";
-            }
             Autodesk.Revit.DB.Parameter mpord = elem.LookupParameter("Jalvizo Spec");
             if (mpord != null && mpord.AsString() != szstr + "-" + pp1 + "-" + type + "-" + nums + "-" + opts)
             {
               mpord.Set(szstr + "-" + pp1 + "-" + type + "-" + nums + "-" + opts);
 
+            }
+            if (opts.Contains('M'))
+            {
+              pp1 = pp1 + "AM";
+              udesc = udesc + " Antimicrobial";
             }
 
             Autodesk.Revit.DB.Parameter mpo2 = elem.LookupParameter("ModelNumber");

@@ -37,6 +37,8 @@ namespace RevitAddinJalvizoTrunking.Tests
                 Assert.Single(families, f => f.Name == Path.GetFileNameWithoutExtension(file));
             Assert.NotNull(Trunking.Named<FamilySymbol>(doc, "MT60(A)"));
             Assert.NotNull(Trunking.Named<FamilySymbol>(doc, "MT60IA"));
+            foreach (string screening in new[] { "Screening", "ScreeningExt" })
+                Assert.NotNull(Trunking.Named<FamilySymbol>(doc, ExtApp.getsizesnode("MT60", "Joint").ParentNode[screening].GetAttribute("name") + "(A)"));
             Assert.Null(Trunking.Named<FamilySymbol>(doc, "MT60J(A)"));
         }
 
