@@ -103,8 +103,7 @@ namespace RevitAddinJalvizo.Tests
         [Fact]
         public void CouplerSettingStartsAtTheMcqcFallback()
         {
-            var settings = (System.Configuration.ApplicationSettingsBase)typeof(ExtApp).Assembly.GetType("RevitAddinJalvizo.Properties.Settings").GetProperty("Default").GetValue(null);
-            Assert.Equal("MCQC", settings["Type"]);
+            Assert.Equal("MCQC", Commands.Setting(typeof(ExtApp), "Type"));
         }
 
         [Theory]

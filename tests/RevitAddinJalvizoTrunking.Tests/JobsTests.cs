@@ -15,8 +15,8 @@ namespace RevitAddinJalvizoTrunking.Tests
             UIApplication uiApp = Host.NewSession();
             string msg;
             Assert.Equal(Result.Succeeded, Commands.Run(new SwapDef(), uiApp, out msg));
-            Assert.Equal("MT60", Trunking.Setting("Type"));
-            Assert.Equal("MT60", Trunking.Setting("TypeSt"));
+            Assert.Equal("MT60", Commands.Setting(typeof(ExtApp), "Type"));
+            Assert.Equal("MT60", Commands.Setting(typeof(ExtApp), "TypeSt"));
 
             uiApp.ActiveUIDocument = null;
             Result result = Result.Succeeded;

@@ -79,13 +79,6 @@ namespace RevitAddinJalvizoTrunking.Tests
             }
         }
 
-        /// <summary>A user setting of the add-in (its Settings class is internal).</summary>
-        public static string Setting(string name)
-        {
-            object settings = typeof(ExtApp).Assembly.GetType("RevitAddinJalvizoTrunking.Properties.Settings").GetProperty("Default").GetValue(null);
-            return (string)settings.GetType().GetProperty(name).GetValue(settings);
-        }
-
         /// <summary>A static method of CmdRealFamilies (an internal class).</summary>
         public static object RealFamilies(string method, params object[] args)
         {

@@ -14,6 +14,13 @@ namespace Tests.Shared
             return command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
         }
 
+        /// <summary>A user setting of the add-in whose ExtApp is given (its Settings class is internal).</summary>
+        public static string Setting(Type extApp, string name)
+        {
+            object settings = extApp.Assembly.GetType(extApp.Namespace + ".Properties.Settings").GetProperty("Default").GetValue(null);
+            return (string)settings.GetType().GetProperty(name).GetValue(settings);
+        }
+
         public static string Console(Action action)
         {
             TextWriter old = System.Console.Out;
