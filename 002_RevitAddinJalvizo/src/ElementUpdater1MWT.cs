@@ -859,11 +859,11 @@ namespace RevitAddinJalvizo
                                     Parameter CFG14 = e.LookupParameter("Divider Quantity");
                                     if (CFG14 != null && !CFG14.IsReadOnly)
                                     {
-                                        if (CFG14.AsString() != "")
+                                        if (CFG14.AsValueString() != "0")
                                         {
                                             try
                                             {
-                                                CFG14.Set("");
+                                                CFG14.Set(0);
                                             }
                                             catch (Exception ex)
                                             {

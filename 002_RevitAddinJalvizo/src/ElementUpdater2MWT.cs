@@ -136,9 +136,10 @@ namespace RevitAddinJalvizo
             
             foreach (ElementId id in added)
             {
-                // needFinish keeps only the result of the last element processed. An earlier
-                // warning result is overwritten by a later one.
-                needFinish = stuffitCableTraysFittings(id, doc, xmlfile);
+                // needFinish keeps the last warning result; a later standard fitting does not
+                // clear it.
+                string res = stuffitCableTraysFittings(id, doc, xmlfile);
+                if (res != "true") needFinish = res;
             }
 
             foreach (ElementId id in deleted)
@@ -150,7 +151,8 @@ namespace RevitAddinJalvizo
 
             foreach (ElementId id in modified)
             {
-                needFinish = stuffitCableTraysFittings(id, doc, xmlfile);
+                string res = stuffitCableTraysFittings(id, doc, xmlfile);
+                if (res != "true") needFinish = res;
             }
 
 
@@ -687,7 +689,7 @@ y6RA = ele.LookupParameter("TW2");
                                     }
                                     else
                                     {
-                                        cLen.Set(0);
+                                        cLen.Set(0.0);
                                     }
                                 }
                                 catch (Exception ex)
@@ -775,7 +777,7 @@ y6RA = ele.LookupParameter("TW2");
                             {
                                 try
                                 {
-                                    cLen.Set(0);
+                                    cLen.Set(0.0);
                                 }
                                 catch (Exception ex)
                                 {
