@@ -234,6 +234,8 @@ namespace RevitAddinJalvizo
             {
                 ElementUpdater1MWT scopeChangeElementUpdater = new ElementUpdater1MWT(uiCApp.ActiveAddInId);
                 UpdaterRegistry.UnregisterUpdater(scopeChangeElementUpdater.GetUpdaterId());
+                ElementUpdater2MWT scopeChangeElementUpdater2 = new ElementUpdater2MWT(uiCApp.ActiveAddInId);
+                UpdaterRegistry.UnregisterUpdater(scopeChangeElementUpdater2.GetUpdaterId());
                 return Result.Succeeded;
             }
             catch (Exception ex)

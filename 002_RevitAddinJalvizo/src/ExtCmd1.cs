@@ -32,6 +32,7 @@ namespace RevitAddinJalvizo
         // Execute
         public Result Execute(ExternalCommandData cmdData, ref string message, ElementSet elemSet)
         {
+            _cachedCmdData = cmdData;
             UIApplication uiApp = cmdData.Application;
             Document doc = uiApp.ActiveUIDocument.Document;
 
@@ -119,7 +120,7 @@ namespace RevitAddinJalvizo
                     strdiv = "0";
                 Properties.Settings.Default.DivNum = strdiv;
 
-                if (strdis != null && strdiv != null)
+                if (strdis != "" && strdiv != "")
                 {
                     RevitCommandId rcid = RevitCommandId.LookupCommandId("ID_RBS_CABLE_TRAY");
                     uiApp.PostCommand(rcid);

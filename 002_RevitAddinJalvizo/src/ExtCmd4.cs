@@ -172,8 +172,7 @@ namespace RevitAddinJalvizo
                 String type = "";
                 int divider = 0;
 
-                // On cancel or close, type stays "" and divider stays 0, and the trays are still
-                // processed with those values.
+                // On cancel or close the command ends and no tray is changed.
                 if (ret.HasValue && ret.Value)
                 {
 
@@ -196,6 +195,8 @@ namespace RevitAddinJalvizo
 
 
                 }
+                else
+                    return Autodesk.Revit.UI.Result.Cancelled;
 
 
                 // Stores the choices in memory only; nothing here calls Save, so they persist only
@@ -309,12 +310,11 @@ namespace RevitAddinJalvizo
                     if(!File.Exists(rfaPath))
                     {
                         ErrorMsg(string.Format("Please ensure that the family file '{0}' exists in '{1}'.",name,curPath + @"\Resources\Dependent\"));
-                        // A missing file only clears the result flag; the LoadFamily call below
-                        // still runs with that path.
+                        // A missing file clears the result flag and is not loaded.
                         ok = false;
                     }
-
-                    doc.LoadFamily(rfaPath, out fam);
+                    else
+                        doc.LoadFamily(rfaPath, out fam);
                 }
             }
 
