@@ -200,12 +200,12 @@ namespace RevitAddinJalvizo
                     // Row 50 of each template sheet holds layout settings: column 1 is the first
                     // cell to write, column 2 the line count. On Main it is how many lines fit; on
                     // Continuation it is how many lines each continuation sheet takes.
-                    string fromCell = ((ExcelRange)mainWS.Cells[50,1]).Value.ToString();
-                    string fromCellValueRef = ((ExcelRange)mainWS.Cells[50,2]).Value.ToString();
+                    string fromCell = Convert.ToString(((ExcelRange)mainWS.Cells[50,1]).Value);
+                    string fromCellValueRef = Convert.ToString(((ExcelRange)mainWS.Cells[50,2]).Value);
 
                     ExcelWorksheet contWS = package.Workbook.Worksheets["Continuation"];
-                    string toCell = ((ExcelRange)contWS.Cells[50,1]).Value.ToString();
-                    string toCellValueRef = ((ExcelRange)contWS.Cells[50,2]).Value.ToString();
+                    string toCell = Convert.ToString(((ExcelRange)contWS.Cells[50,1]).Value);
+                    string toCellValueRef = Convert.ToString(((ExcelRange)contWS.Cells[50,2]).Value);
 
 
                     if (!fromCell.Equals("") && !toCell.Equals("") && !fromCellValueRef.Equals("") && !toCellValueRef.Equals(""))
@@ -284,13 +284,13 @@ namespace RevitAddinJalvizo
                                 {
                                     
                                     moveSheetIndex = Convert.ToInt32(sdf);
-                                    if (!initCont)
+                                    if (!initCont || package.Workbook.Worksheets["Continuation-" + moveSheetIndex] == null)
                                     {                                        
                                         initCont = true;
                                         ws = null;
                                         // A new copy of the Continuation sheet is made at the
-                                        // first line of each block; initCont stops a second copy
-                                        // for the same block.
+                                        // first line of each block, even when every block is one
+                                        // line; no second copy is made for the same block.
                                         ws = package.Workbook.Worksheets.Copy("Continuation", "Continuation-" + moveSheetIndex);
                                     }
                                 }else{
@@ -370,7 +370,7 @@ namespace RevitAddinJalvizo
                                 {
 
                                     moveSheetIndex = Convert.ToInt32(sdf);
-                                    if (!initCont)
+                                    if (!initCont || package.Workbook.Worksheets["Continuation-" + moveSheetIndex] == null)
                                     {
                                         initCont = true;
                                         ws = null;
@@ -433,6 +433,7 @@ namespace RevitAddinJalvizo
                     {
                         newFile.Delete();
                     }
+                    uidoc.ActiveView = currentView;
                     ErrorMsg(error);
                     return Autodesk.Revit.UI.Result.Failed;
                 }

@@ -156,9 +156,9 @@ namespace RevitAddinJalvizo
             
                 Element element = doc.GetElement(id);
                 string strWidth0 = element.LookupParameter("Width").AsValueString();
-                // Width is read from its display string with the last three characters removed.
-                // For "300 mm" this leaves "300". The result must fit a short, or Convert throws.
-                short width = Convert.ToInt16(strWidth0.Substring(0, strWidth0.Length - 3));
+                // Width is read from its value in feet and converted to whole millimetres, whatever
+                // units the project displays. The result must fit a short, or Convert throws.
+                short width = Convert.ToInt16(element.LookupParameter("Width").AsDouble() * 304.8);
                 int divNo = 0;
                 var divNoP = element.LookupParameter("Divider Quantity");
                 if ((null != divNoP) && divNoP.HasValue)
@@ -184,9 +184,8 @@ namespace RevitAddinJalvizo
                 {
                     try
                     {
-                        // Length is parsed from its display string, so a unit suffix in that
-                        // string makes Convert throw.
-                        trlength = Convert.ToDouble(trlengthP.AsValueString());
+                        // Length is read from its value, whatever units the project displays.
+                        trlength = trlengthP.AsDouble();
                     }
                     catch (Exception ex)
                     {
@@ -231,8 +230,9 @@ namespace RevitAddinJalvizo
                                     }
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                System.Windows.MessageBox.Show(ex.Message);
                             }
                         }
 
@@ -279,8 +279,9 @@ namespace RevitAddinJalvizo
                                 }
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            System.Windows.MessageBox.Show(ex.Message);
                         }
                     }
                 }
