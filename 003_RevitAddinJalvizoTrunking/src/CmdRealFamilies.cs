@@ -239,9 +239,9 @@ namespace RevitAddinJalvizoTrunking
                             else
                             {
                                 ExtApp.ErrorMsg("Cannot get 'Jalvizo Spec' from family, ElementId = " + idx.ToString());
-                                // A run without a spec value ends the loop. Because the unhide
-                                // step below is skipped, that run stays hidden when the
-                                // transaction commits.
+                                // A run without a spec value ends the loop; it is shown again
+                                // first.
+                                doc.ActiveView.UnhideElements(hidlist);
                                 break;
                             }
                         }
@@ -832,7 +832,8 @@ namespace RevitAddinJalvizoTrunking
 
         /// <summary>
         /// This looks up a material by exact name and assigns it to the named element-id parameter,
-        /// writing only when the value differs. If no material has that name, matw is null.
+        /// writing only when the value differs. If no material has that name, matw is null and the
+        /// parameter is left as it is.
         /// </summary>
         public static Material AssignMassMaterial(Element e, string name, string propnm)
         {
@@ -844,7 +845,7 @@ namespace RevitAddinJalvizoTrunking
                     .FirstOrDefault()) as Material;
 
             Parameter p = e.LookupParameter(propnm);
-            if (p != null)
+            if (p != null && matw != null)
             {
                 if (p.AsElementId() != matw.Id)
                 {
@@ -965,9 +966,9 @@ namespace RevitAddinJalvizoTrunking
                 }
                 else
                 {
-                    mptype.Set(0);
+                    if (mptype != null) { mptype.Set(0); }
                     Parameter mptype7 = ex.LookupParameter("VisLayoutME3");
-                    mptype7.Set(0);
+                    if (mptype7 != null) { mptype7.Set(0); }
                     Parameter mptype2 = ex.LookupParameter("VisMEC3");
                     if (mptype2 != null && mptype2.HasValue && mptype2.AsValueString() == "Yes")
                     {
