@@ -142,14 +142,13 @@ namespace RevitAddinJalvizoTrunking
                         // first found.
                         foreach (Element e in mepsys.Elements)
                         {
-                            MEPCurve curve = e as MEPCurve;
-                            ConnectorSet conset = curve.ConnectorManager.Connectors;
+                            ConnectorSet conset = ElementUpdater1.GetConnectors(e);
                             foreach (Connector c in conset)
                             {
-                                // This is a direct cast, so a connector whose system is not a
-                                // MechanicalSystem throws. The outer catch then ends the command
-                                // with Failed.
-                                Autodesk.Revit.DB.Mechanical.MechanicalSystem ms = (Autodesk.Revit.DB.Mechanical.MechanicalSystem)c.MEPSystem;
+                                // A connector that belongs to no mechanical system, such as an
+                                // open end, adds nothing.
+                                Autodesk.Revit.DB.Mechanical.MechanicalSystem ms = c.MEPSystem as Autodesk.Revit.DB.Mechanical.MechanicalSystem;
+                                if (ms == null) { continue; }
                                 ElementSet conelements = ms.DuctNetwork;
 
                                 foreach (Element conelement in conelements)
