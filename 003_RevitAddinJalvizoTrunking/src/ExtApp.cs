@@ -105,7 +105,7 @@ namespace RevitAddinJalvizoTrunking
             }
             if (clipPtno != null)
             {
-                org = new XYZ(org.X, org.Y, -0.001 * fact);
+                org = new XYZ(org.X, org.Y, org.Z - 0.001 * fact);
                 FamilySymbol fs = null;
 
                 string nm = clipPtno + suff;
@@ -151,6 +151,11 @@ namespace RevitAddinJalvizoTrunking
                             }
                             fs = symbol as FamilySymbol;
                         }
+                    }
+                    if (!fs.IsActive)
+                    {
+                        fs.Activate();
+                        doc.Regenerate();
                     }
                     i = 0;
                     while (i < clipCnt)
@@ -1100,6 +1105,7 @@ namespace RevitAddinJalvizoTrunking
         /// <returns></returns>
         public static Result putit(string res, ExternalCommandData commandData)
         {
+            Question F1 = null;
             try
             {
 
@@ -1139,7 +1145,7 @@ namespace RevitAddinJalvizoTrunking
                 Inifile ini = new Inifile(addinpath + @"\Resources\Settings.ini");
                 ExtCmd1.FamNames = ini.IniReadValue("Settings", "FamNames");
 
-                Question F1 = new Question();
+                F1 = new Question();
                 F1.Show();
                 F1.Refresh();
 
@@ -1154,7 +1160,7 @@ namespace RevitAddinJalvizoTrunking
                 
                 string realFolder = "";
                 List<string> strin = getsizesstr(res, opt);
-                if (strin != null)
+                if (strin != null && strin.Count > 0)
                 {
                     realFolder = strin[2];
                 }
@@ -1207,8 +1213,10 @@ namespace RevitAddinJalvizoTrunking
                 return Result.Succeeded;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (F1 != null) F1.Close();
+                ErrorMsg(ex.ToString());
                 return Result.Failed;
             }
         }
