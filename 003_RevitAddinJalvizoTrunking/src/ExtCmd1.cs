@@ -38,6 +38,7 @@ namespace RevitAddinJalvizoTrunking
         /// </summary>
         public Result Execute(ExternalCommandData cmdData, ref string message, ElementSet elemSet)
         {
+            _cachedCmdData = cmdData;
             UIApplication uiApp = cmdData.Application;
             Document document = uiApp.ActiveUIDocument.Document;
 

@@ -42,7 +42,7 @@ namespace RevitAddinJalvizoTrunking
             else if (MT105.IsChecked == true) { Result.Content = "MT105"; }
             else if (MM1.IsChecked == true) { Result.Content = "MM1"; }
             else if (MM2.IsChecked == true) { Result.Content = "MM2"; }
-            else if (MM3.IsChecked == true) { Result.Content = "MM"; }
+            else if (MM3.IsChecked == true) { Result.Content = "MM3"; }
             else if (MM4.IsChecked == true) { Result.Content = "MM4"; }
 
             // Options

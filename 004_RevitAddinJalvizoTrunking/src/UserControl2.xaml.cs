@@ -86,7 +86,7 @@ namespace RevitAddinJalvizoTrunking
             }
             else if (this.MM3.IsChecked == true)
             {
-                this.Result.Content = "MM";
+                this.Result.Content = "MM3";
             }
             else if (this.MM4.IsChecked == true)
             {
