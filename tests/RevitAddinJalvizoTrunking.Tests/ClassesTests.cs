@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
@@ -70,6 +71,19 @@ namespace RevitAddinJalvizoTrunking.Tests
                 Assert.Equal("MM3-C-F", p.LookupParameter("Jalvizo Spec").AsString());
             });
             Assert.Equal(new[] { pieces.Last().Id }, uiApp.ActiveUIDocument.Selection.GetElementIds());
+        }
+
+        [Fact]
+        public void PutLengthsPlacesThePiecesWhereTheProjectLacksTheColourMaterial()
+        {
+            UIApplication uiApp = Trunking.Start("JALVIZO_Trunking_MM3");
+            Document doc = uiApp.ActiveUIDocument.Document;
+            Trunking.Load(doc, "MM3");
+            Duct run = Trunking.Duct(doc, "JALVIZO_Trunking_MM3", 4000 * Mm, "MM3-W-S");
+
+            Assert.True(Put(uiApp, run, "MM3-W-S"));
+
+            Assert.Equal(new[] { "3000", "1000" }, Pieces(doc, run.Id).Select(p => p.LookupParameter("Length").AsValueString()));
         }
 
         [Theory]
@@ -169,6 +183,27 @@ namespace RevitAddinJalvizoTrunking.Tests
             }
             Assert.Empty(Pieces(doc, run.Id));
             Assert.NotNull(doc.GetElement(item.Id));
+        }
+
+        [Fact]
+        public void AddClipsPlacesTheClipsOfAFamilyWhoseTypeLacksTheSuffix()
+        {
+            UIApplication uiApp = Mm3();
+            Document doc = uiApp.ActiveUIDocument.Document;
+            Duct run = Trunking.Duct(doc, "JALVIZO_Trunking_MM3", 2, "MM3-W-S");
+            string clip = Path.Combine(Path.GetTempPath(), "MM3CLIP(A).rfa");
+            File.WriteAllText(clip, "Category: Duct Accessories\nType: MM3CLIP\nParameter: ParentElementIdTrunk String\n");
+            using (Transaction t = new Transaction(doc, "clips"))
+            {
+                t.Start();
+                Family f;
+                doc.LoadFamily(clip, out f);
+                ExtApp.addclips(run.Id, doc, "MM3CLIP", "(A)", 2, 1, "Trunk");
+                t.Commit();
+            }
+            List<FamilyInstance> clips = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(f => f.Symbol.Name == "MM3CLIP").ToList();
+            Assert.Equal(2, clips.Count);
+            Assert.All(clips, c => Assert.Equal(run.Id.ToString(), c.LookupParameter("ParentElementIdTrunk").AsString()));
         }
     }
 }
