@@ -19,13 +19,17 @@ internal class RegistryWrapper
     }
     for( int i = 0; i < names.Length; i++ )
     {
+      RegistryKey parent = key;
       key = key.OpenSubKey( names[ i ] );
+      if( parent != Registry.ClassesRoot )
+        parent.Close();
       if( key == null )
         return null;
       if( i == names.Length - 1 )
       {
-        return key.GetValue( valueName, null,
-          RegistryValueOptions.DoNotExpandEnvironmentNames );
+        using( key )
+          return key.GetValue( valueName, null,
+            RegistryValueOptions.DoNotExpandEnvironmentNames );
       }
     }
     return null;
@@ -66,19 +70,19 @@ internal class RegistryWrapper
           object oldVal = key.GetValue( valueName, null );
           if( oldVal == null )
           {
-            key.SetValue( valueName, value, RegistryValueKind.DWord );
+            key.SetValue( valueName, unchecked( (int)System.Convert.ToUInt32( value ) ), RegistryValueKind.DWord );
           }
           else
           {
             RegistryValueKind kind = key.GetValueKind( valueName );
             if( kind == RegistryValueKind.DWord )
             {
-              key.SetValue( valueName, value,
+              key.SetValue( valueName, unchecked( (int)System.Convert.ToUInt32( value ) ),
                 RegistryValueKind.DWord );
             }
             else if( kind == RegistryValueKind.Binary )
             {
-              uint val = (uint)value;
+              uint val = System.Convert.ToUInt32( value );
               byte[] bytes = new byte[ 4 ];
               bytes[ 0 ] = (byte)( val & 0x000000FF );
               bytes[ 1 ] = (byte)( ( val & 0x0000FF00 ) >> 8 );
@@ -89,7 +93,7 @@ internal class RegistryWrapper
             else if( kind == RegistryValueKind.String )
             {
               key.SetValue( valueName,
-                "x" + ( (uint)value ).ToString( "X8" ) );
+                "x" + System.Convert.ToUInt32( value ).ToString( "X8" ) );
             }
           }
         }
@@ -99,6 +103,8 @@ internal class RegistryWrapper
           key.SetValue( valueName, ( (System.Guid)value ).ToString( "B" ) );
         }
       }
+      if( lastKey != root )
+        lastKey.Close();
       lastKey = key;
     }
     if( key != null )
@@ -120,12 +126,16 @@ internal class RegistryWrapper
     }
     for( int i = 0; i < names.Length; i++ )
     {
+      RegistryKey parent = key;
       key = key.OpenSubKey( names[ i ], true );
+      if( parent != Registry.ClassesRoot )
+        parent.Close();
       if( key == null )
         return;
       if( i == names.Length - 1 )
       {
         key.DeleteValue( valueName, false );
+        key.Close();
       }
     }
   }

@@ -1,3 +1,4 @@
+using System;
 using Autodesk.Revit.UI;
 using Microsoft.Win32;
 using Xunit;
@@ -37,6 +38,29 @@ namespace FamilyManager2020v2.Tests
                 Assert.True(new FileAssociationInfo(".fmtest").Exists);
                 Assert.False(new FileAssociationInfo(".fmnone").Exists);
                 Assert.False(new FileAssociationInfo("").Exists);
+            }
+            finally
+            {
+                Registry.ClassesRoot.DeleteSubKeyTree(".fmtest");
+            }
+        }
+
+        [Fact]
+        public void RegistryWriteOfAnEnumKeepsTheBinaryOrStringKindThere()
+        {
+            object wrapper = Activator.CreateInstance(typeof(ExtApp).Assembly.GetType("FamilyManager2020v2.RegistryWrapper"));
+            RegistryKey key = Registry.ClassesRoot.CreateSubKey(".fmtest");
+            key.SetValue("bin", new byte[4], RegistryValueKind.Binary);
+            key.SetValue("str", "x00000000");
+            key.Close();
+            try
+            {
+                wrapper.GetType().GetMethod("Write").Invoke(wrapper, new object[] { ".fmtest", "bin", DayOfWeek.Saturday });
+                wrapper.GetType().GetMethod("Write").Invoke(wrapper, new object[] { ".fmtest", "str", DayOfWeek.Saturday });
+                key = Registry.ClassesRoot.OpenSubKey(".fmtest");
+                Assert.Equal(new byte[] { 6, 0, 0, 0 }, (byte[])key.GetValue("bin"));
+                Assert.Equal("x00000006", key.GetValue("str"));
+                key.Close();
             }
             finally
             {
