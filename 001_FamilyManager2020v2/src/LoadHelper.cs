@@ -101,6 +101,7 @@ namespace FamilyManager2020v2
                     {
                         var streamReader = System.IO.File.OpenText(filepathIndex);
                         string Value = streamReader.ReadLine();
+                        streamReader.Close();
 
                         // The first character of the catalog's first line is used as the field
                         // separator. Row reading starts at index 1, so that header line is never
@@ -172,8 +173,8 @@ namespace FamilyManager2020v2
                 lfInfo.AllTypes = false;
                 MyVars1.singleton.Types = source;
                 // With several types, the dialog picks one and returns its name through
-                // MyVars1.singleton.name. With one type, that name is used. With none, First
-                // throws.
+                // MyVars1.singleton.name. With one type, that name is used. With none, no type is
+                // chosen and nothing is loaded.
                 if (MyVars1.singleton.Types.Count > 1)
                 {
                     var localForms = new LocalForms(uiApp);
@@ -205,7 +206,7 @@ namespace FamilyManager2020v2
                 }
                 else
                 {
-                    text = source.First();
+                    text = source.FirstOrDefault();
                 }
                 if (lfInfo == null)
                 {
@@ -260,10 +261,12 @@ namespace FamilyManager2020v2
                     else
                     {
                         FamilySymbol typeOut = null;
-                        var transaction2 = new Transaction(document1, "LoadFamily2");
-                        transaction2.Start();
-                        document1.LoadFamilySymbol(lfInfo.Path, text, silentLoadOption, out typeOut);
-                        transaction2.Commit();
+                        using (var transaction2 = new Transaction(document1, "LoadFamily2"))
+                        {
+                            transaction2.Start();
+                            document1.LoadFamilySymbol(lfInfo.Path, text, silentLoadOption, out typeOut);
+                            transaction2.Commit();
+                        }
                         // typeOut stays null when no type with that name was loaded, and then
                         // nothing is stored.
                         if (typeOut != null & needPrompt)
@@ -281,6 +284,7 @@ namespace FamilyManager2020v2
                     {
                         var streamReader = System.IO.File.OpenText(filepathIndex);
                         string Value = streamReader.ReadLine();
+                        streamReader.Close();
 
                         // The first character of the header line is the separator, and rows are
                         // read from index 1, as in the loaded-family branch.
@@ -351,10 +355,10 @@ namespace FamilyManager2020v2
                 lfInfo.HasCatalog = true;
                 lfInfo.AllTypes = false;
                 MyVars1.singleton.Types = source;
-                // The cache is written only when it does not already exist, one type name per
-                // line. The next call then reads it instead of the catalog or the family file.
-                // This code never rewrites an existing cache.
-                if (!System.IO.File.Exists(filepathIndexFm))
+                // The cache is written only when it does not already exist and types were found,
+                // one type name per line. The next call then reads it instead of the catalog or
+                // the family file. This code never rewrites an existing cache.
+                if (!System.IO.File.Exists(filepathIndexFm) && source.Count > 0)
                 {
                     try
                     {
@@ -400,7 +404,7 @@ namespace FamilyManager2020v2
                 }
                 else
                 {
-                    text = source.First();
+                    text = source.FirstOrDefault();
                 }
                 if (lfInfo == null)
                 {
@@ -412,18 +416,20 @@ namespace FamilyManager2020v2
                 if (lfInfo.Types != null)
                 {
                     FamilySymbol typeOut = null;
-                    Transaction transaction1 = new Transaction(document1, "LoadFamily");
-                    transaction1.Start();
-                    // Each list entry equal to the chosen name is loaded. If there are duplicates,
-                    // typeOut keeps the result of the last load.
-                    foreach (string type in lfInfo.Types)
+                    using (Transaction transaction1 = new Transaction(document1, "LoadFamily"))
                     {
-                        if (text == type)
+                        transaction1.Start();
+                        // Each list entry equal to the chosen name is loaded. If there are duplicates,
+                        // typeOut keeps the result of the last load.
+                        foreach (string type in lfInfo.Types)
                         {
-                            document1.LoadFamilySymbol(lfInfo.Path, type, (IFamilyLoadOptions)silentLoadOption, out typeOut);
+                            if (text == type)
+                            {
+                                document1.LoadFamilySymbol(lfInfo.Path, type, (IFamilyLoadOptions)silentLoadOption, out typeOut);
+                            }
                         }
+                        transaction1.Commit();
                     }
-                    transaction1.Commit();
                     // The id is stored only when needPrompt is set and a type was actually loaded.
                     if (typeOut != null & needPrompt)
                         MyVars1.singleton.Symb = ((Element)typeOut).Id;
