@@ -59,9 +59,8 @@ namespace FamilyManager2020v2
 
             String weblink = _ini.IniReadValue("Branding", "Website");
 
-            // The Uri constructor throws if Website is empty or not an absolute URI, so this key
-            // must hold a full address.
-            hyp.NavigateUri = new Uri(weblink);
+            // An empty or relative Website leaves the link without a target.
+            hyp.NavigateUri = Uri.TryCreate(weblink, UriKind.Absolute, out Uri webUri) ? webUri : null;
             hyptxt.Text = weblink;
 
             String file = installpath + "\\Resources\\companylogo.png";
@@ -72,7 +71,7 @@ namespace FamilyManager2020v2
             if (System.IO.File.Exists(installpath + "\\Resources\\About.rtf") == true)
             {
                 TextRange range = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
-                using (System.IO.FileStream fStream = new System.IO.FileStream(installpath + "\\Resources\\About.rtf", System.IO.FileMode.OpenOrCreate))
+                using (System.IO.FileStream fStream = new System.IO.FileStream(installpath + "\\Resources\\About.rtf", System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     // Loading into a range that spans the whole document replaces all of its
                     // content.

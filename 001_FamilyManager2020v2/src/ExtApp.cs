@@ -209,6 +209,7 @@ namespace FamilyManager2020v2
             BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             BitmapFrame frame = decoder.Frames.First();
             frame.Freeze();
+            stream.Close();
             return frame as ImageSource;
         }
 

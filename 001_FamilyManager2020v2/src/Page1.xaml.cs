@@ -81,6 +81,7 @@ namespace FamilyManager2020v2
             d.Description = "Select Families folder";
             d.SelectedPath = MyVars1.singleton.FamilyPathSet;
             System.Windows.Forms.DialogResult result2 = d.ShowDialog();
+            if (result2 != System.Windows.Forms.DialogResult.OK) return;
             // The chosen path is written to Settings.ini in the install folder. The tree is only
             // built on load, so the new folder is used after a restart.
             string InstallFolder = _InstallPath();
@@ -202,10 +203,12 @@ namespace FamilyManager2020v2
 
 
             System.Drawing.Bitmap im = new System.Drawing.Bitmap(iconStream);
-            System.Drawing.Image img = im.GetThumbnailImage(im.Height, im.Width, null, System.IntPtr.Zero);
+            System.Drawing.Image img = im.GetThumbnailImage(im.Width, im.Height, null, System.IntPtr.Zero);
             System.Windows.Media.Imaging.BitmapImage image = new System.Windows.Media.Imaging.BitmapImage();
             image.BeginInit();
             image.StreamSource = ConvertImageToMemoryStream(img);
+            img.Dispose();
+            im.Dispose();
             image.CreateOptions = System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat;
             image.EndInit();
             return image;
@@ -376,7 +379,8 @@ namespace FamilyManager2020v2
                 string _doctype = _ini.IniReadValue("Settings", "DocType");
                 string _hidemnu = _ini.IniReadValue("Settings", "HideMnu");
                 string website = _ini.IniReadValue("Branding", "Website");
-                hyp.NavigateUri = new Uri(website);
+                // An empty or relative Website leaves the link without a target.
+                hyp.NavigateUri = Uri.TryCreate(website, UriKind.Absolute, out Uri websiteUri) ? websiteUri : null;
                 hyptxt.Text = website;
                 // Later listings read these values. ImagType and DocType are suffixes appended to
                 // a family's path without its extension.
@@ -402,9 +406,8 @@ namespace FamilyManager2020v2
 
         private void stackpanel_MouseLeave(object sender, MouseEventArgs e)
         {
-            // OverrideCursor applies to the whole application. Leaving a tile sets it to Arrow
-            // instead of clearing it.
-            System.Windows.Input.Mouse.OverrideCursor = Cursors.Arrow;
+            // OverrideCursor applies to the whole application, so leaving a tile clears it.
+            System.Windows.Input.Mouse.OverrideCursor = null;
         }
 
         private void stackpanel_MouseEnter(object sender, MouseEventArgs e)

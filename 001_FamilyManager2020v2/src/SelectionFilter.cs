@@ -14,7 +14,7 @@ namespace FamilyManager2020v2
         /// </summary>
         public bool AllowElement(Element element)
         {
-            return element.Category.Name == this.FilterCategory;
+            return element.Category != null && element.Category.Name == this.FilterCategory;
         }
 
         public bool AllowReference(Reference refer, XYZ point)
