@@ -396,10 +396,10 @@ namespace RevitAddinJalvizoTrunking
                         if (opts.Contains('D') && divi > 0)
                         {
                             int divlength = Convert.ToInt16(glandnum) * divi;
-                            // In this branch the divider quantity is length times the divider
-                            // count, without the glandnum divisor. For example, 6000 × 2 gives
-                            // 12000.
-                            double divnum = Math.Round((Convert.ToDouble((len * divi))), 2);
+                            // In this branch the divider quantity is length in metres times the
+                            // divider count, without the glandnum divisor. For example, 6000 × 2
+                            // gives 12.
+                            double divnum = Math.Round((Convert.ToDouble((len / 1000 * divi))), 2);
                             if (divnum > 0 && glandnext != "None")
                             {
                                 //divider clips
@@ -572,11 +572,11 @@ namespace RevitAddinJalvizoTrunking
 						ConnectorSetIterator csi = cs.ForwardIterator();
 						while (csi.MoveNext())
 						{
-							Connector conn2 = it.Current as Connector;
+							Connector conn2 = csi.Current as Connector;
 							if (conn2 != null)
 							{
-								// Unlike the other branches, this one reads the flow from conn2
-								// itself rather than from its references.
+								// Unlike the other branches, this one reads the flow from the
+								// linked connector conn2 itself rather than from its references.
 								ElementId other_id = conn2.Owner.Id;
 								Element other_elem = doc.GetElement(other_id);
 								if (
