@@ -41,7 +41,7 @@ namespace RevitAddinJalvizoTrunking
       }
 
       // Any exception thrown while processing an element stops the remaining ids in this batch,
-      // because there is a single try block. The exception is then swallowed.
+      // because there is a single try block. The exception is then shown to the user.
       try
       {
         ICollection<ElementId> added_ids = data.GetAddedElementIds();
@@ -66,8 +66,9 @@ namespace RevitAddinJalvizoTrunking
         // reflected before the updater returns.
         MyDoc.Regenerate();
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        ExtApp.ErrorMsg("JALVIZO trunking could not be updated." + "\n" + ex.Message);
       }
 
     }
@@ -416,10 +417,10 @@ namespace RevitAddinJalvizoTrunking
                 }
               }
               int extlen = 0;
-              if (nums.Length != 0)
+              if (nums.Length > 2)
               {
                 // This reads the third digit of the four-digit nums code as the screening
-                // extension length. With nums "1234" the length is 3, and an empty nums leaves it
+                // extension length. With nums "1234" the length is 3, and a shorter nums leaves it
                 // at 0.
                 extlen = Convert.ToInt16(nums.Substring(2, 1));
               }
@@ -507,6 +508,12 @@ namespace RevitAddinJalvizoTrunking
           string sizelayout = fmlist[2];
           string woffs = "";
           string[] words3 = sizelayout.Split(new char[] { '-' });
+          // With no duct connected to any end the size string is empty, and the tee is left as it
+          // is until a duct is connected.
+          if (sizelayout == "")
+          {
+            break;
+          }
           // The family size string is "main-main-branch". Only the transitions listed here are
           // accepted. A reduction to a three-way size selects the "~3" catalogue variant through
           // woffs, and any other mismatch aborts with a message.
@@ -922,7 +929,7 @@ namespace RevitAddinJalvizoTrunking
               mid.Set(udesc);
             }
 
-            if (desc.Contains("Security Fittings"))
+            if (udesc.Contains("Security Fittings"))
             {
 
               Autodesk.Revit.DB.Parameter sf = elem.LookupParameter("SecurityFittings");
@@ -1427,11 +1434,18 @@ namespace RevitAddinJalvizoTrunking
           
 
 
-          // The angle text must hold at least three characters here, because the third character
-          // is read as the extension length. With an angle of "135" the digit '5' gives extlen =
-          // 5.
-          int extlen = System.Convert.ToInt16(nums.Substring(2, 1));
-           
+          // The third character of the spec's nums field is read as the extension length. With nums
+          // "001W" the digit '1' gives extlen = 1; a shorter nums leaves it at 0. Without a
+          // catalogue node the fitting is left as it is.
+          int extlen = 0;
+          if (nums.Length > 2)
+          {
+            extlen = System.Convert.ToInt16(nums.Substring(2, 1));
+          }
+          if (curNodeA == null)
+          {
+            break;
+          }
           string s12 = curNodeA.ParentNode["ScreeningExt"].Attributes[0].Value;
           ExtApp.deleteclips(elem.Id, doc);
           if (newDesc.Contains("External Angle") == true)
