@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
@@ -191,13 +190,10 @@ namespace RevitAddinJalvizoTrunking.Tests
             UIApplication uiApp = Mm3();
             Document doc = uiApp.ActiveUIDocument.Document;
             Duct run = Trunking.Duct(doc, "JALVIZO_Trunking_MM3", 2, "MM3-W-S");
-            string clip = Path.Combine(Path.GetTempPath(), "MM3CLIP(A).rfa");
-            File.WriteAllText(clip, "Category: Duct Accessories\nType: MM3CLIP\nParameter: ParentElementIdTrunk String\n");
+            Trunking.LoadFile(doc, "MM3CLIP(A).rfa", "Category: Duct Accessories\nType: MM3CLIP\nParameter: ParentElementIdTrunk String\n");
             using (Transaction t = new Transaction(doc, "clips"))
             {
                 t.Start();
-                Family f;
-                doc.LoadFamily(clip, out f);
                 ExtApp.addclips(run.Id, doc, "MM3CLIP", "(A)", 2, 1, "Trunk");
                 t.Commit();
             }

@@ -97,15 +97,7 @@ namespace RevitAddinJalvizoTrunking.Tests
         {
             Document doc = Trunking.Start().ActiveUIDocument.Document;
             Trunking.Load(doc, "MTD3");
-            string layout = Path.Combine(Path.GetTempPath(), "JALVIZO_Layout_MTD3.rfa");
-            File.WriteAllText(layout, "Category: Duct Fittings\nPartType: Elbow\nType: MTD3 Layout Angle\n");
-            using (Transaction t = new Transaction(doc, "layout"))
-            {
-                t.Start();
-                Family f;
-                doc.LoadFamily(layout, out f);
-                t.Commit();
-            }
+            Trunking.LoadFile(doc, "JALVIZO_Layout_MTD3.rfa", "Category: Duct Fittings\nPartType: Elbow\nType: MTD3 Layout Angle\n");
             FamilyInstance fi = Trunking.Place(doc, "MTD3 Layout Angle");
             using (Transaction t = new Transaction(doc, "Swap Fittings"))
             {

@@ -66,6 +66,20 @@ namespace RevitAddinJalvizoTrunking.Tests
             }
         }
 
+        /// <summary>Writes a family file in the stand-in's text form to the temp folder and loads it.</summary>
+        public static void LoadFile(Document doc, string fileName, string text)
+        {
+            string path = Path.Combine(Path.GetTempPath(), fileName);
+            File.WriteAllText(path, text);
+            using (Transaction t = new Transaction(doc, "load"))
+            {
+                t.Start();
+                Family f;
+                doc.LoadFamily(path, out f);
+                t.Commit();
+            }
+        }
+
         public static FamilyInstance Place(Document doc, string type)
         {
             using (Transaction t = new Transaction(doc, "place"))
