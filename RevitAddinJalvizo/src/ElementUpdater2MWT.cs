@@ -57,7 +57,7 @@ namespace RevitAddinJalvizo
         public static XmlDocument Openxmlfile(out XmlDocument xmlfile)
         {
             String codeBase;
-            XmlDocument iniDoc = new XmlDocument();
+            XmlDocument docXML = new XmlDocument();
 
             codeBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             codeBase += "\\Resources\\Jalvizo.xml";
@@ -66,9 +66,9 @@ namespace RevitAddinJalvizo
             codeBase = codeBase.Replace(@"file:\", "");
             if (File.Exists(codeBase))
             {
-                iniDoc.Load(codeBase);
+                docXML.Load(codeBase);
             }
-            xmlfile = iniDoc;
+            xmlfile = docXML;
             return null;
         }
 
@@ -286,9 +286,9 @@ namespace RevitAddinJalvizo
             Autodesk.Revit.DB.Parameter cLen;
 
 
-            string imped = "";
-            string doors = "--";
-            string length = "";
+            string fitLength = "";
+            string u1 = "--";
+            string code = "";
             string u2 = "";
             string u3 = "";
             string u4 = "";
@@ -296,7 +296,7 @@ namespace RevitAddinJalvizo
             string u6 = "";
             string u7 = "";
             string u8 = "";
-            string certRT="false";
+            string smallRadMax="false";
             bool found = false;
             string result = "true";
             string band;
@@ -318,14 +318,14 @@ namespace RevitAddinJalvizo
             string WarningBubble = iniFile.IniReadValue("Settings", "WarningBubble");
 
 
-            string role = "";
+            string stdRadius = "";
 
             // Only elements whose family and type name contains "Jalvizo" are processed.
             pCodNo = ele.LookupParameter("Family and Type");
             if (pCodNo != null && !pCodNo.IsReadOnly)
             {
-                string pCodNoVal = pCodNo.AsValueString().ToString();
-                if (pCodNoVal.Contains("Jalvizo"))
+                string famAndType = pCodNo.AsValueString().ToString();
+                if (famAndType.Contains("Jalvizo"))
                 {
 
                     BindingMap map = doc.ParameterBindings;
@@ -345,23 +345,23 @@ namespace RevitAddinJalvizo
                         return "true";
                     }
 
-                    string test = "";
+                    string section = "";
 
-                    string pT = "";
-                    pT = ele.LookupParameter("Family").AsValueString().ToString();
-                    if (pT.Contains("MCG"))
+                    string famName = "";
+                    famName = ele.LookupParameter("Family").AsValueString().ToString();
+                    if (famName.Contains("MCG"))
                     {
                         band = "MCG";
 
                         // MCG family names have " MCG " removed, so both bands match the same case
                         // labels below. The band is still kept in the code prefix.
-                        pT = pT.Replace(" MCG ", " ");
+                        famName = famName.Replace(" MCG ", " ");
                     }
                     else
                     {
                         band = "MC";
                     }
-                    switch (pT)
+                    switch (famName)
                     {
                         case "Jalvizo Cable Tray Horizontal Bend":                               //2. WIDTH         
                             string xx = ele.LookupParameter("Tray Width").AsValueString();
@@ -374,23 +374,23 @@ namespace RevitAddinJalvizo
                             Char[] trimHei1 = { ' ' };
                             string[] xysb = xy.Split(trimHei1);
                             xy = xysb[0];
-                            double pZ = 0;
+                            double radMax = 0;
                             if (UseLookup == "true")
                             {
-                                XmlNode xmlNW = xmlfile.DocumentElement.SelectSingleNode("//Products/WIDTHS" + test + "/WIDTH[@name='" + xx + " mm']");
+                                XmlNode xmlNW = xmlfile.DocumentElement.SelectSingleNode("//Products/WIDTHS" + section + "/WIDTH[@name='" + xx + " mm']");
                                 if (xmlNW != null)
                                 {
                                     if (xmlNW.FirstChild != null)
                                     {
                                         XmlNode n = xmlNW.FirstChild;
-                                        role = n.FirstChild.Value;
+                                        stdRadius = n.FirstChild.Value;
                                         XmlNode tt = n.NextSibling;
-                                        certRT = tt.FirstChild.Value;
-                                        Char[] gm = { ' ' };
-                                        string[] certRTsb = certRT.Split(gm);
+                                        smallRadMax = tt.FirstChild.Value;
+                                        Char[] trimRadMax = { ' ' };
+                                        string[] smallRadMaxsb = smallRadMax.Split(trimRadMax);
                                         // The second child of the WIDTH entry holds the
                                         // small-radius limit. Only its leading number is used.
-                                        pZ = double.Parse(certRTsb[0]);
+                                        radMax = double.Parse(smallRadMaxsb[0]);
                                         string xs = "";
                                         xs = ele.LookupParameter("Bend Radius").AsValueString();
                                         Char[] radTrim1 = { ' ' };
@@ -399,27 +399,27 @@ namespace RevitAddinJalvizo
                                         // A radius at or below the limit picks the small-radius
                                         // catalogue section. Anything larger picks the
                                         // large-radius section.
-                                        if (double.Parse(xs) <= pZ)
+                                        if (double.Parse(xs) <= radMax)
                                         {
-                                            test = "Small_Radius_Bend";
+                                            section = "Small_Radius_Bend";
                                         }
                                         else
                                         {
-                                            test = "Large_Radius_Bend";
+                                            section = "Large_Radius_Bend";
                                             if (ForceRad == "true")
                                             {
                                                 Autodesk.Revit.DB.Parameter radTest = ele.LookupParameter("Bend Radius");
                                                 if (radTest != null && !radTest.IsReadOnly)
                                                 {
-                                                    // role is the first child of the WIDTH entry. It is
+                                                    // stdRadius is the first child of the WIDTH entry. It is
                                                     // compared as a display string and written back with
                                                     // SetValueString, so it must be in a unit format the
                                                     // parameter accepts.
-                                                    if (radTest.AsValueString() != role)
+                                                    if (radTest.AsValueString() != stdRadius)
                                                     {
                                                         try
                                                         {
-                                                            radTest.SetValueString(role);
+                                                            radTest.SetValueString(stdRadius);
                                                         }
                                                         catch (Exception exx)
                                                         {
@@ -432,7 +432,7 @@ namespace RevitAddinJalvizo
                                         }
                                         // Code = band + height + width. A 60 mm high, 100 mm wide
                                         // MC bend gives "MC60100".
-                                        length = band + xy + xx;
+                                        code = band + xy + xx;
                                     }
                                 }
                             }
@@ -442,35 +442,35 @@ namespace RevitAddinJalvizo
                                 {
                                     // The limit is proportional to width. With SRadP 1.5 and a 100
                                     // mm width, the limit is 150.
-                                    pZ = double.Parse(SRadP) * double.Parse(xx);
+                                    radMax = double.Parse(SRadP) * double.Parse(xx);
                                 }
                                 else
                                 {
-                                    pZ = double.Parse(SRadMin);
+                                    radMax = double.Parse(SRadMin);
                                 }
                                 // A zero limit, from either setting, falls back to 100.
-                                if (pZ == 0)
+                                if (radMax == 0)
                                 {
-                                    pZ = 100;
+                                    radMax = 100;
                                 }
                                 string xs = "";
                                 xs = ele.LookupParameter("Bend Radius").AsValueString();
                                 Char[] radTrim1 = { ' ' };
                                 string[] xssb = xs.Split(radTrim1);
                                 xs = xssb[0];
-                                if (double.Parse(xs) <= pZ)
+                                if (double.Parse(xs) <= radMax)
                                 {
-                                    test = "Small_Radius_Bend";
+                                    section = "Small_Radius_Bend";
                                 }
                                 else
                                 {
-                                    test = "Large_Radius_Bend";
+                                    section = "Large_Radius_Bend";
                                 }
-                                length = band + xy + xx;
+                                code = band + xy + xx;
                             }
                             break;
                         case "Jalvizo Cable Tray Horizontal Right Angle Bend":                    //2. WIDTH                    
-                            test = "Ninty_Deg_Right_Angle_Bend";                                       //1. Family TestType                   
+                            section = "Ninty_Deg_Right_Angle_Bend";                                       //1. Family TestType                   
                             string x5 = ele.LookupParameter("Tray Width").AsValueString();
                             Char[] trimWid5 = { ' ' };
                             string[] x5sb = x5.Split(trimWid5);
@@ -479,10 +479,10 @@ namespace RevitAddinJalvizo
                             Char[] trimHei51 = { ' ' };
                             string[] x6sb = x6.Split(trimHei51);
                             x6 = x6sb[0];
-                            length = band + x6 + x5;
+                            code = band + x6 + x5;
                             break;
                         case "Jalvizo Cable Tray Tee Right Angle":                               //4. MAIN WIDTH                 
-                            test = "Tee_Junction_Right_Angle";                                      //1. Family TestType                          
+                            section = "Tee_Junction_Right_Angle";                                      //1. Family TestType                          
                             string x52 = ele.LookupParameter("Tray Width 1").AsValueString();
                             Char[] trimWid52 = { ' ' };
                             string[] x52sb = x52.Split(trimWid52);
@@ -491,10 +491,10 @@ namespace RevitAddinJalvizo
                             Char[] trimHei5 = { ' ' };
                             string[] x62sb = x62.Split(trimHei5);
                             x62 = x62sb[0];
-                            length = band + x62 + x52;
+                            code = band + x62 + x52;
                             break;
                         case "Jalvizo Cable Tray Tee Radius":                               //2. MAIN WIDTH                     
-                            test = "Tee_Junction_Radius";                                      //1. Family Type   
+                            section = "Tee_Junction_Radius";                                      //1. Family Type   
                             string x5r2 = ele.LookupParameter("Tray Width 1").AsValueString();
                             Char[] trimWid5r = { ' ' };
                             string[] x5sbr = x5r2.Split(trimWid5r);
@@ -503,18 +503,18 @@ namespace RevitAddinJalvizo
                             Char[] trimHei5r = { ' ' };
                             string[] x6sbr = x6r2.Split(trimHei5r);
                             x6r2 = x6sbr[0];
-                            length = band + x6r2 + x5r2;
+                            code = band + x6r2 + x5r2;
                             break;
                         case "Jalvizo Cable Tray Vertical Outside Bend":
                             // Vertical bends leave the code empty, so no lookup runs. found stays
                             // false and the fitting is marked "Unknown" with a warning.
-                            test = "??";
+                            section = "??";
                             break;
                         case "Jalvizo Cable Tray Vertical Inside Bend":
-                            test = "??";
+                            section = "??";
                             break;
                         case "Jalvizo Cable Tray 4-Way Crossover Radius":                                //2. MAIN WIDTH                                             
-                            test = "Four_Way_Cross_Over_Radius";                                         //1. Family Type                                      
+                            section = "Four_Way_Cross_Over_Radius";                                         //1. Family Type                                      
                             string x53 = ele.LookupParameter("Tray Width 1").AsValueString();
                             Char[] trimWid4 = { ' ' };
                             string[] x53sb = x53.Split(trimWid4);
@@ -523,10 +523,10 @@ namespace RevitAddinJalvizo
                             Char[] trimHei4 = { ' ' };
                             string[] x63sb = x63.Split(trimHei4);
                             x63 = x63sb[0];
-                            length = band + x63 + x53;
+                            code = band + x63 + x53;
                             break;
                         case "Jalvizo Cable Tray 4-Way Crossover Flat":                               //2. MAIN WIDTH                      
-                            test = "Four_Way_Cross_Over_Flat";                                         //1. Family Type                                    
+                            section = "Four_Way_Cross_Over_Flat";                                         //1. Family Type                                    
                             string x54 = ele.LookupParameter("Tray Width 1").AsValueString();
                             Char[] trimWid41 = { ' ' };
                             string[] x54sb = x54.Split(trimWid41);
@@ -535,10 +535,10 @@ namespace RevitAddinJalvizo
                             Char[] trimHei41 = { ' ' };
                             string[] x64sb = x64.Split(trimHei41);
                             x64 = x64sb[0];
-                            length = band + x64 + x54;
+                            code = band + x64 + x54;
                             break;
                         case "Jalvizo Tray  Reducer TEST":                               //2. MAIN WIDTH                                        
-                            test = "Reducers";                                         //1. Family Type      
+                            section = "Reducers";                                         //1. Family Type      
                             string x55 = ele.LookupParameter("TH1").AsValueString();
                             Char[] trimHei55 = { ' ' };
                             string[] x5sbb = x55.Split(trimHei55);
@@ -568,15 +568,15 @@ y6 = ele.LookupParameter("TW2");
                                 // and TW2=100, the code is "MC60100-200". The int.Parse calls need
                                 // whole-number widths.
                                 if (int.Parse(x56) < int.Parse(y56))
-                                    length = band + x55 + x56 + "-" + y56;
+                                    code = band + x55 + x56 + "-" + y56;
                                 else
-                                    length = band + y55 + y56 + "-" + x56;
+                                    code = band + y55 + y56 + "-" + x56;
                             }
                             else
-                                length = "Unknown";
+                                code = "Unknown";
                             break;
                         case "Jalvizo Tray Reducer":                               //2. MAIN WIDTH    
-                            test = "Reducers";                                         //1. Family Type      
+                            section = "Reducers";                                         //1. Family Type      
                             string x55r = ele.LookupParameter("TH1").AsValueString();
                             Char[] trimHei55r = { ' ' };
                             string[] x5sbbr = x55r.Split(trimHei55r);
@@ -598,15 +598,15 @@ y6 = ele.LookupParameter("TW2");
                             if (x56r != y56r && x56r != "" && y56r != "" && x55r == y55r)
                             {
                                 if (int.Parse(x56r) < int.Parse(y56r))
-                                    length = band + x55r + x56r + "-" + y56r;
+                                    code = band + x55r + x56r + "-" + y56r;
                                 else
-                                    length = band + y55r + y56r + "-" + x56r;
+                                    code = band + y55r + y56r + "-" + x56r;
                             }
                             else
-                                length = "Unknown";
+                                code = "Unknown";
                             break;
                         case "Jalvizo Tray  Reducer":                               //2. MAIN WIDTH      
-                            test = "Reducers";                                         //1. Family Type      
+                            section = "Reducers";                                         //1. Family Type      
                             Autodesk.Revit.DB.Parameter hh;
 hh = ele.LookupParameter("TH1");
                             string x55RA = hh.AsValueString().ToString();
@@ -632,12 +632,12 @@ y6RA = ele.LookupParameter("TW2");
                             if (x56RA != y56RA && x56RA != "" && y56RA != "" && y55RA == x55RA)
                             {
                                 if (int.Parse(x56RA) < int.Parse(y56RA))
-                                    length = band + x55RA + x56RA + "-" + y56RA;
+                                    code = band + x55RA + x56RA + "-" + y56RA;
                                 else
-                                    length = band + y55RA + y56RA + "-" + x56RA;
+                                    code = band + y55RA + y56RA + "-" + x56RA;
                             }
                             else
-                                length = "Unknown";
+                                code = "Unknown";
                             break;
                         // Unrecognised families return "true", so they never raise the standards
                         // warning.
@@ -647,10 +647,9 @@ y6RA = ele.LookupParameter("TW2");
                     }
 
                     // An empty code skips the catalogue, which leaves found false.
-                    if (length != "")
+                    if (code != "")
                     {
-                        string aa = "";
-                        aa = readxmlFitting(test, length, xmlfile, out imped, out doors, out u2, out u3, out u4, out u5, out u6, out u7, out u8, out found);
+                        readxmlFitting(section, code, xmlfile, out fitLength, out u1, out u2, out u3, out u4, out u5, out u6, out u7, out u8, out found);
                     }
 
                     if (found)
@@ -658,11 +657,11 @@ y6RA = ele.LookupParameter("TW2");
                         pCodNo = ele.LookupParameter("Code No");
                         if (pCodNo != null && !pCodNo.IsReadOnly)
                         {
-                            if (pCodNo.AsString() != length)
+                            if (pCodNo.AsString() != code)
                             {
                                 try
                                 {
-                                    pCodNo.Set(length);
+                                    pCodNo.Set(code);
                                 }
                                 catch (Exception ex)
                                 {
@@ -677,15 +676,15 @@ y6RA = ele.LookupParameter("TW2");
                         {
                             // The compare is against the bare catalogue number. A value shown with
                             // units differs from it, so the length is written again.
-                            if (cLen.AsValueString() != imped)
+                            if (cLen.AsValueString() != fitLength)
                             {
                                 try
                                 {
                                     // "--" in the catalogue means no length, so the parameter is
                                     // set to zero instead of to a millimetre string.
-                                    if (imped != "--")
+                                    if (fitLength != "--")
                                     {
-                                        cLen.SetValueString(imped + " mm");
+                                        cLen.SetValueString(fitLength + " mm");
                                     }
                                     else
                                     {
@@ -706,9 +705,9 @@ y6RA = ele.LookupParameter("TW2");
                         // "0" and "--" both mean none. Any other value must parse as an integer.
                         // The last argument gives each accessory type its own height slot through
                         // fact.
-                        if (doors != "0" && doors != "--")
+                        if (u1 != "0" && u1 != "--")
                         {
-                            addclips(id, doc, "MCCA(A)", int.Parse(doors), 2, "Fitting");
+                            addclips(id, doc, "MCCA(A)", int.Parse(u1), 2, "Fitting");
                         }
                         if (u2 != "0" && u2 != "--")
                         {
@@ -773,7 +772,7 @@ y6RA = ele.LookupParameter("TW2");
                         cLen = ele.LookupParameter("Cable Tray Length");
                         if (cLen != null && !cLen.IsReadOnly)
                         {
-                            if (cLen.AsValueString() != imped)
+                            if (cLen.AsValueString() != fitLength)
                             {
                                 try
                                 {
@@ -848,10 +847,10 @@ y6RA = ele.LookupParameter("TW2");
                         sym.Activate();
                     for (k = 0; k < clipCnt; k++)
                     {
-                        FamilyInstance newWindow = doc.Create.NewFamilyInstance(orgPT, sym, doc.ActiveView, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                        FamilyInstance newClip = doc.Create.NewFamilyInstance(orgPT, sym, doc.ActiveView, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                         // The parent id is stored as text. deleteclips finds accessories by
                         // matching this exact string.
-                        newWindow.LookupParameter("ParentElementId").Set(elemId.ToString());
+                        newClip.LookupParameter("ParentElementId").Set(elemId.ToString());
 
                         // Each further copy steps 1 down in Y and 10.1 down in Z, so copies of one
                         // type do not overlap.
@@ -870,7 +869,7 @@ y6RA = ele.LookupParameter("TW2");
         /// </summary>
         public static void deleteclips(ElementId elemId, Document doc)
         {
-            Autodesk.Revit.DB.Parameter pParentName;
+            Autodesk.Revit.DB.Parameter pParentId;
 
             IList<ElementId> deleteList = new List<ElementId>();
 
@@ -879,9 +878,9 @@ y6RA = ele.LookupParameter("TW2");
             IEnumerable<Element> clips = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_GenericModel).OfClass(typeof(FamilyInstance)).Where(e => e.LookupParameter("ParentElementId") != null);
             foreach (Element e in clips)
             {
-                pParentName = e.LookupParameter("ParentElementId");
+                pParentId = e.LookupParameter("ParentElementId");
 
-                if (pParentName.AsString() == elemId.ToString())
+                if (pParentId.AsString() == elemId.ToString())
                 {
                     deleteList.Add(e.Id);
                 }
