@@ -64,8 +64,8 @@ namespace RevitAddinJalvizo
             // The catalogue file is read again on each trigger, so edits to it take effect without
             // a restart.
             Openxmlfile(out xmlfile);
-            string CPT = "";
-            int DivLocation;
+            string CouplingType = "";
+            int DivNum;
             bool popupFlag = true;
             if (doc.IsFamilyDocument)
             {
@@ -74,19 +74,19 @@ namespace RevitAddinJalvizo
             }
             // The coupler family code comes from user settings and falls back to MCQC. Only MCQC,
             // MCSSC, MCCA and MCFJC lead to coupler accessories later on.
-            string set = RevitAddinJalvizo.Properties.Settings.Default.Type.ToString();
-            if (set != null) { CPT = set; } else
+            string setType = RevitAddinJalvizo.Properties.Settings.Default.Type.ToString();
+            if (setType != null) { CouplingType = setType; } else
             {
                 RevitAddinJalvizo.Properties.Settings.Default.Type = "MCQC";
-                CPT = "MCQC";
+                CouplingType = "MCQC";
             }
-            string set2 = RevitAddinJalvizo.Properties.Settings.Default.DivNum.ToString();
+            string setDivNum = RevitAddinJalvizo.Properties.Settings.Default.DivNum.ToString();
             // DivNum must hold an integer text. Convert.ToInt16 throws on anything else, and that
             // aborts the whole update.
-            if (set2 != null) { DivLocation = Convert.ToInt16(set2); } else
+            if (setDivNum != null) { DivNum = Convert.ToInt16(setDivNum); } else
             {
                 RevitAddinJalvizo.Properties.Settings.Default.DivNum = "0";
-                DivLocation = 0;
+                DivNum = 0;
             }
             #region Read Inifile
             string strAppPath = "";
@@ -119,7 +119,7 @@ namespace RevitAddinJalvizo
                 // the project defaults are missing. "MCG" means an MCG tray with a non-standard
                 // size. "true" means the required families could not be loaded. An empty string
                 // means a catalogue size was found, or the element is not a Jalvizo tray.
-                returnstr = stuffitCableTrays(id, doc, xmlfile, CPT, DivLocation);
+                returnstr = stuffitCableTrays(id, doc, xmlfile, CouplingType, DivNum);
                 if (returnstr == "false")
                 {
                     if (WarningBubble == "true")
@@ -171,7 +171,7 @@ namespace RevitAddinJalvizo
             {
                 // Modified trays are processed again with the same rules as added ones. The only
                 // difference is that no warning bubble is shown for them.
-                returnstr = stuffitCableTrays(id, doc, xmlfile, CPT, DivLocation);
+                returnstr = stuffitCableTrays(id, doc, xmlfile, CouplingType, DivNum);
                 if (returnstr == "false")
                 {
                     popupFlag = false;
@@ -299,7 +299,7 @@ namespace RevitAddinJalvizo
         /// not listed, and rebuilds its accessories. See the return codes described at the call in
         /// Execute.
         /// </summary>
-        public static string stuffitCableTrays(ElementId id, Document doc, XmlDocument xmlfile, string CouplingType, int DivType)
+        public static string stuffitCableTrays(ElementId id, Document doc, XmlDocument xmlfile, string CouplingType, int DivNum)
         {
             string p1 = "";
             string p2 = "";
@@ -371,16 +371,15 @@ namespace RevitAddinJalvizo
                                 string newsize = Height + "x" + Width;
                                 double Length = 0;
                                 double fullsize = 0;
-                                string strRetVal = "";
 
-                                strRetVal = readxmltray(newsize, xmlfile, out p1, out p2, out p3, out p4, out p5, out p6, out p7, out p8, out found, out t1, out t2, out t3, out t4, out t5, out t6, out t7);
+                                readxmltray(newsize, xmlfile, out p1, out p2, out p3, out p4, out p5, out p6, out p7, out p8, out found, out t1, out t2, out t3, out t4, out t5, out t6, out t7);
 
                                 if (found)
                                 {
                                     // Modify the parameters as needed
                                     fullsize = Convert.ToDouble(p4);
-                                    Parameter paramHeight = e.LookupParameter("Length");
-                                    if (paramHeight != null && paramHeight.HasValue)
+                                    Parameter paramLength = e.LookupParameter("Length");
+                                    if (paramLength != null && paramLength.HasValue)
                                     {
                                         try
                                         {
@@ -388,7 +387,7 @@ namespace RevitAddinJalvizo
                                             // number. That holds when project length units show no
                                             // suffix, and it is read as millimetres in the
                                             // calculations below.
-                                            Length = Convert.ToDouble(paramHeight.AsValueString());
+                                            Length = Convert.ToDouble(paramLength.AsValueString());
                                         }
                                         catch (Exception ex)
                                         {
@@ -455,14 +454,14 @@ namespace RevitAddinJalvizo
                                     Parameter trayL = e.LookupParameter("Cable Tray Length");
                                     if (trayL != null && !trayL.IsReadOnly)
                                     {
-                                        // Here paramHeight is the tray's "Length" parameter. The "
+                                        // Here paramLength is the tray's "Length" parameter. The "
                                         // mm" suffix makes SetValueString read the number as
                                         // millimetres, whatever the project units are.
-                                        if (trayL.AsValueString() != paramHeight.AsValueString())
+                                        if (trayL.AsValueString() != paramLength.AsValueString())
                                         {
                                             try
                                             {
-                                                trayL.SetValueString(paramHeight.AsValueString() + " mm");
+                                                trayL.SetValueString(paramLength.AsValueString() + " mm");
                                             }
                                             catch (Exception ex)
                                             {
@@ -576,11 +575,11 @@ namespace RevitAddinJalvizo
                                         // The divider count is compared as text, but it is written
                                         // as an integer. The parameter must therefore be an
                                         // integer type for the Set call to succeed.
-                                        if (tray10.AsString() != DivType.ToString())
+                                        if (tray10.AsString() != DivNum.ToString())
                                         {
                                             try
                                             {
-                                                tray10.Set(DivType);
+                                                tray10.Set(DivNum);
                                             }
                                             catch (Exception ex)
                                             {
@@ -615,10 +614,10 @@ namespace RevitAddinJalvizo
                                     if (ACDiv != "")
                                     {
                                         // One set of dividers is added for each started 3000 mm
-                                        // run. For example, with DivType 2 and a length of 7000
+                                        // run. For example, with DivNum 2 and a length of 7000
                                         // mm, the count is 2 × ceil(7000/3000) = 2 × 3 = 6. A
                                         // length of 0 gives no dividers.
-                                        int Divqty = Convert.ToInt32(DivType * Math.Ceiling(Length / 3000));
+                                        int Divqty = Convert.ToInt32(DivNum * Math.Ceiling(Length / 3000));
                                         ElementUpdater2MWT.addclips(id, doc, ACDiv, Divqty, 4, "Tray");
                                     }
                                     // Coupling Type
@@ -692,16 +691,16 @@ namespace RevitAddinJalvizo
                                     // the other product fields are blanked or set to zero. This
                                     // way stale catalogue values from an earlier standard size do
                                     // not remain on the tray.
-                                    Parameter CFNXX = e.LookupParameter("Code No");
-                                    if (CFNXX != null && !CFNXX.IsReadOnly)
+                                    Parameter tray1 = e.LookupParameter("Code No");
+                                    if (tray1 != null && !tray1.IsReadOnly)
                                     {
                                         // This comparison uses AsValueString, while the write uses
                                         // Set with a string.
-                                        if (CFNXX.AsValueString() != "Unknown")
+                                        if (tray1.AsValueString() != "Unknown")
                                         {
                                             try
                                             {
-                                                CFNXX.Set("Unknown");
+                                                tray1.Set("Unknown");
                                             }
                                             catch (Exception ex)
                                             {
@@ -710,14 +709,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFG5 = e.LookupParameter("Longitudinal Wire Quantity");
-                                    if (CFG5 != null && !CFG5.IsReadOnly)
+                                    Parameter tray2 = e.LookupParameter("Longitudinal Wire Quantity");
+                                    if (tray2 != null && !tray2.IsReadOnly)
                                     {
-                                        if (CFG5.AsString() != "")
+                                        if (tray2.AsString() != "")
                                         {
                                             try
                                             {
-                                                CFG5.Set("");
+                                                tray2.Set("");
                                             }
                                             catch (Exception ex)
                                             {
@@ -726,14 +725,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFG6 = e.LookupParameter("Longitudinal Wire Diameter");
-                                    if (CFG6 != null && !CFG6.IsReadOnly)
+                                    Parameter tray3 = e.LookupParameter("Longitudinal Wire Diameter");
+                                    if (tray3 != null && !tray3.IsReadOnly)
                                     {
-                                        if (CFG6.AsString() != "")
+                                        if (tray3.AsString() != "")
                                         {
                                             try
                                             {
-                                                CFG6.Set("");
+                                                tray3.Set("");
                                             }
                                             catch (Exception ex)
                                             {
@@ -742,14 +741,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFGA = e.LookupParameter("Cable Tray Length");
-                                    if (CFGA != null && !CFGA.IsReadOnly)
+                                    Parameter trayL = e.LookupParameter("Cable Tray Length");
+                                    if (trayL != null && !trayL.IsReadOnly)
                                     {
-                                        if (CFGA.AsValueString() != "0 mm")
+                                        if (trayL.AsValueString() != "0 mm")
                                         {
                                             try
                                             {
-                                                CFGA.SetValueString("0 mm");
+                                                trayL.SetValueString("0 mm");
                                             }
                                             catch (Exception ex)
                                             {
@@ -758,14 +757,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFG7 = e.LookupParameter("Lateral Wire Quantity");
-                                    if (CFG7 != null && !CFG7.IsReadOnly)
+                                    Parameter tray4 = e.LookupParameter("Lateral Wire Quantity");
+                                    if (tray4 != null && !tray4.IsReadOnly)
                                     {
-                                        if (CFG7.AsString() != "")
+                                        if (tray4.AsString() != "")
                                         {
                                             try
                                             {
-                                                CFG7.Set("");
+                                                tray4.Set("");
                                             }
                                             catch (Exception ex)
                                             {
@@ -774,14 +773,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFG11 = e.LookupParameter("Lateral Wire Diameter");
-                                    if (CFG11 != null && !CFG11.IsReadOnly)
+                                    Parameter tray5 = e.LookupParameter("Lateral Wire Diameter");
+                                    if (tray5 != null && !tray5.IsReadOnly)
                                     {
-                                        if (CFG11.AsString() != "")
+                                        if (tray5.AsString() != "")
                                         {
                                             try
                                             {
-                                                CFG11.Set("");
+                                                tray5.Set("");
                                             }
                                             catch (Exception ex)
                                             {
@@ -790,14 +789,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFGC = e.LookupParameter("Tray Weight");
-                                    if (CFGC != null && !CFGC.IsReadOnly)
+                                    Parameter tray6 = e.LookupParameter("Tray Weight");
+                                    if (tray6 != null && !tray6.IsReadOnly)
                                     {
-                                        if (CFGC.AsValueString() != "0")
+                                        if (tray6.AsValueString() != "0")
                                         {
                                             try
                                             {
-                                                CFGC.SetValueString("0");
+                                                tray6.SetValueString("0");
                                             }
                                             catch (Exception ex)
                                             {
@@ -806,14 +805,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFGB = e.LookupParameter("Lateral Wire Length");
-                                    if (CFGB != null && !CFGB.IsReadOnly)
+                                    Parameter tray7 = e.LookupParameter("Lateral Wire Length");
+                                    if (tray7 != null && !tray7.IsReadOnly)
                                     {
-                                        if (CFGB.AsString() != "")
+                                        if (tray7.AsString() != "")
                                         {
                                             try
                                             {
-                                                CFGB.Set("");
+                                                tray7.Set("");
                                             }
                                             catch (Exception ex)
                                             {
@@ -824,14 +823,14 @@ namespace RevitAddinJalvizo
                                     }
                                     // Tray Size is still written for a non-standard size, so the
                                     // tray's actual dimensions stay visible.
-                                    Parameter CFG12 = e.LookupParameter("Tray Size");
-                                    if (CFG12 != null && !CFG12.IsReadOnly)
+                                    Parameter tray8 = e.LookupParameter("Tray Size");
+                                    if (tray8 != null && !tray8.IsReadOnly)
                                     {
-                                        if (CFG12.AsString() != newsize)
+                                        if (tray8.AsString() != newsize)
                                         {
                                             try
                                             {
-                                                CFG12.Set(newsize);
+                                                tray8.Set(newsize);
                                             }
                                             catch (Exception ex)
                                             {
@@ -840,14 +839,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFG13 = e.LookupParameter("Coupler Type");
-                                    if (CFG13 != null && !CFG13.IsReadOnly)
+                                    Parameter tray9 = e.LookupParameter("Coupler Type");
+                                    if (tray9 != null && !tray9.IsReadOnly)
                                     {
-                                        if (CFG13.AsString() != "")
+                                        if (tray9.AsString() != "")
                                         {
                                             try
                                             {
-                                                CFG13.Set("");
+                                                tray9.Set("");
                                             }
                                             catch (Exception ex)
                                             {
@@ -856,14 +855,14 @@ namespace RevitAddinJalvizo
                                             }
                                         }
                                     }
-                                    Parameter CFG14 = e.LookupParameter("Divider Quantity");
-                                    if (CFG14 != null && !CFG14.IsReadOnly)
+                                    Parameter tray10 = e.LookupParameter("Divider Quantity");
+                                    if (tray10 != null && !tray10.IsReadOnly)
                                     {
-                                        if (CFG14.AsValueString() != "0")
+                                        if (tray10.AsValueString() != "0")
                                         {
                                             try
                                             {
-                                                CFG14.Set(0);
+                                                tray10.Set(0);
                                             }
                                             catch (Exception ex)
                                             {
