@@ -111,10 +111,10 @@ namespace RevitAddinJalvizo
             ExcelWorksheet ws = null;
             int moveSheetIndex = 0;
             String currentColumnAlphabet = "";
-            int currentColumnIndex = 0;
+            int currentFirstRow = 0;
             int currentRowIndex = 0;
-            int colOffset1 = 0;
-            int rowOffset1 = 0;
+            int contLines = 0;
+            int mainLines = 0;
 
             //Ensure doc is a project document
             if (_doc.IsFamilyDocument)
@@ -200,46 +200,45 @@ namespace RevitAddinJalvizo
                     // Row 50 of each template sheet holds layout settings: column 1 is the first
                     // cell to write, column 2 the line count. On Main it is how many lines fit; on
                     // Continuation it is how many lines each continuation sheet takes.
-                    string fromCell = Convert.ToString(((ExcelRange)mainWS.Cells[50,1]).Value);
-                    string fromCellValueRef = Convert.ToString(((ExcelRange)mainWS.Cells[50,2]).Value);
+                    string fromCell = Convert.ToString(mainWS.Cells[50,1].Value);
+                    string fromCellValueRef = Convert.ToString(mainWS.Cells[50,2].Value);
 
                     ExcelWorksheet contWS = package.Workbook.Worksheets["Continuation"];
-                    string toCell = Convert.ToString(((ExcelRange)contWS.Cells[50,1]).Value);
-                    string toCellValueRef = Convert.ToString(((ExcelRange)contWS.Cells[50,2]).Value);
+                    string toCell = Convert.ToString(contWS.Cells[50,1].Value);
+                    string toCellValueRef = Convert.ToString(contWS.Cells[50,2].Value);
 
 
                     if (!fromCell.Equals("") && !toCell.Equals("") && !fromCellValueRef.Equals("") && !toCellValueRef.Equals(""))
                     {
                         exported = true;
 
-                        int indexToCell = 0;
-                        int indexFromCell = 0; 
+                        int fromCellRow = 0;
+                        int toCellRow = 0; 
                         // Only one column letter is supported; the rest of the cell text must be
                         // the row number.
                         string fromColumAlphabet = fromCell.Substring(0, 1);
-                        int try2int = 0;
-                        int result2try = 0;
+                        int parsed = 0;
 
                         // A value that does not parse leaves its offset at 0 instead of failing.
-                        if (Int32.TryParse(fromCell.Substring(1), out result2try))
+                        if (Int32.TryParse(fromCell.Substring(1), out parsed))
                         {
-                            indexToCell = int.Parse(fromCell.Substring(1));
+                            fromCellRow = int.Parse(fromCell.Substring(1));
                         }
 
-                        if(Int32.TryParse(fromCellValueRef.Substring(0), out result2try))
+                        if(Int32.TryParse(fromCellValueRef.Substring(0), out parsed))
                         {
-                            rowOffset1 = int.Parse(fromCellValueRef.Substring(0));
+                            mainLines = int.Parse(fromCellValueRef.Substring(0));
                         }
 
                         string toColumAlphabet = toCell.Substring(0, 1);
-                        if (Int32.TryParse(toCell.Substring(1), out result2try))
+                        if (Int32.TryParse(toCell.Substring(1), out parsed))
                         {
-                            indexFromCell = int.Parse(toCell.Substring(1));
+                            toCellRow = int.Parse(toCell.Substring(1));
                         }
 
-                        if (Int32.TryParse(toCellValueRef.Substring(0), out result2try))
+                        if (Int32.TryParse(toCellValueRef.Substring(0), out parsed))
                         {
-                            colOffset1 = int.Parse(toCellValueRef.Substring(0));
+                            contLines = int.Parse(toCellValueRef.Substring(0));
                         }
 
                         
@@ -258,7 +257,7 @@ namespace RevitAddinJalvizo
                             rowIndex++;
                             // Lines before the Main capacity go on Main. Example: start cell "A10"
                             // and first data row 2 give row 10.
-                            if (rowIndex < rowOffset1)
+                            if (rowIndex < mainLines)
                             {
                                 if(!initMain)
                                 {
@@ -268,22 +267,22 @@ namespace RevitAddinJalvizo
                                     ws = package.Workbook.Worksheets["Main"];
                                 }
                                 currentColumnAlphabet = fromColumAlphabet;
-                                currentColumnIndex = indexToCell;
-                                currentRowIndex = row + currentColumnIndex - 2;
+                                currentFirstRow = fromCellRow;
+                                currentRowIndex = row + currentFirstRow - 2;
                             }
                             else
                             {
-                                // Lines past Main are split into blocks of colOffset1. Example:
+                                // Lines past Main are split into blocks of contLines. Example:
                                 // with Main holding 30 and continuation blocks of 40, line 70
                                 // gives 1.0 and opens "Continuation-1".
-                                double sdf = ((double) (rowIndex - rowOffset1))/((double)colOffset1);
+                                double blockPos = ((double) (rowIndex - mainLines))/((double)contLines);
 
-                                bool isInt = (IsInteger(sdf));
+                                bool isInt = (IsInteger(blockPos));
                                 
                                 if (isInt)
                                 {
                                     
-                                    moveSheetIndex = Convert.ToInt32(sdf);
+                                    moveSheetIndex = Convert.ToInt32(blockPos);
                                     if (!initCont || package.Workbook.Worksheets["Continuation-" + moveSheetIndex] == null)
                                     {                                        
                                         initCont = true;
@@ -300,16 +299,16 @@ namespace RevitAddinJalvizo
                                 }
 
                                 currentColumnAlphabet = toColumAlphabet;
-                                currentColumnIndex = indexFromCell;
+                                currentFirstRow = toCellRow;
                                 
                                 // Subtracting the lines already placed on earlier sheets makes
                                 // each sheet restart at its own first row.
-                                currentRowIndex = row - rowOffset1 + currentColumnIndex - 2 - (moveSheetIndex * colOffset1);
+                                currentRowIndex = row - mainLines + currentFirstRow - 2 - (moveSheetIndex * contLines);
                             }
 
                             string currentIndex = currentColumnAlphabet + currentRowIndex;
 
-                            ((ExcelRange)ws.Cells[currentIndex]).Value = (rowIndex + 1).ToString();
+                            ws.Cells[currentIndex].Value = (rowIndex + 1).ToString();
 
                             for (int column = 0; column < columnCount1; column++)
                             {                                
@@ -318,7 +317,7 @@ namespace RevitAddinJalvizo
                                 {
                                     string data = swct_scheduleView.GetCellText(sectionType, row, column);
 
-                                    ((ExcelRange)ws.Cells[currentIndex]).Value = data;
+                                    ws.Cells[currentIndex].Value = data;
                                 }
                                 catch (Autodesk.Revit.Exceptions.ArgumentException)
                                 {
@@ -342,7 +341,7 @@ namespace RevitAddinJalvizo
 
 
                             rowIndex++;
-                            if (rowIndex < rowOffset1)
+                            if (rowIndex < mainLines)
                             {
                                 if (!initMain)
                                 {
@@ -354,22 +353,22 @@ namespace RevitAddinJalvizo
                                     ws = package.Workbook.Worksheets["Main"];
                                 }
                                 currentColumnAlphabet = fromColumAlphabet;
-                                currentColumnIndex = indexToCell;
+                                currentFirstRow = fromCellRow;
                                 // Main rows here come from the running line index, not from the
                                 // schedule row, so the second schedule continues right under the
                                 // first.
-                                currentRowIndex = rowIndex + currentColumnIndex;
+                                currentRowIndex = rowIndex + currentFirstRow;
                             }
                             else
                             {
-                                double sdf = ((double)(rowIndex - rowOffset1)) / ((double)colOffset1);
+                                double blockPos = ((double)(rowIndex - mainLines)) / ((double)contLines);
 
-                                bool isInt = (IsInteger(sdf));
+                                bool isInt = (IsInteger(blockPos));
 
                                 if (isInt)
                                 {
 
-                                    moveSheetIndex = Convert.ToInt32(sdf);
+                                    moveSheetIndex = Convert.ToInt32(blockPos);
                                     if (!initCont || package.Workbook.Worksheets["Continuation-" + moveSheetIndex] == null)
                                     {
                                         initCont = true;
@@ -385,16 +384,16 @@ namespace RevitAddinJalvizo
                                 }
 
                                 currentColumnAlphabet = toColumAlphabet;
-                                currentColumnIndex = indexFromCell;
+                                currentFirstRow = toCellRow;
 
                                 // Same layout as above, moved down by the lines already written
                                 // from the first schedule.
-                                currentRowIndex = 1 + setMoveSheetIndexTo + row - rowOffset1 + currentColumnIndex - 2 - (moveSheetIndex * colOffset1);
+                                currentRowIndex = 1 + setMoveSheetIndexTo + row - mainLines + currentFirstRow - 2 - (moveSheetIndex * contLines);
                             }
 
                             string currentIndex = currentColumnAlphabet + currentRowIndex;
 
-                            ((ExcelRange)ws.Cells[currentIndex]).Value = (rowIndex + 1).ToString();
+                            ws.Cells[currentIndex].Value = (rowIndex + 1).ToString();
 
                             for (int column = 0; column < columnCount2; column++)
                             {
@@ -403,7 +402,7 @@ namespace RevitAddinJalvizo
                                 {
                                     string data = parts_scheduleView.GetCellText(sectionType, row, column);
 
-                                    ((ExcelRange)ws.Cells[currentIndex]).Value = data;
+                                    ws.Cells[currentIndex].Value = data;
                                 }
                                 catch (Autodesk.Revit.Exceptions.ArgumentException)
                                 {
