@@ -317,14 +317,14 @@ namespace RevitAddinJalvizo
                 View view = doc.ActiveView;
                 string viewID = view.Id.ToString();
 
-                IEnumerable<Element> fitsPlace =
+                IEnumerable<Element> lineElems =
                         from e in new FilteredElementCollector(doc)
                         .OfCategory(BuiltInCategory.OST_Lines)
                         .OfClass(typeof(CurveElement))
                         where e.LookupParameter("Line Style") != null
                         select e;
 
-                foreach (Element element in fitsPlace)
+                foreach (Element element in lineElems)
                 {
                     // View ids are compared as strings. Model lines and lines owned by other views
                     // do not match.
@@ -368,11 +368,11 @@ namespace RevitAddinJalvizo
 
 
                 ICollection<ElementId> selectedCurrentIds = uiApp.ActiveUIDocument.Selection.GetElementIds();
-                int q = selectedCurrentIds.Count;
+                int selCount = selectedCurrentIds.Count;
 
                 // Elements already selected are reused when at least one of them passes
                 // ExtCmd4.IsCableTray. Elements that fail the check are silently dropped.
-                if (q > 0)
+                if (selCount > 0)
                 {
 
                     foreach (ElementId id in selectedCurrentIds)
