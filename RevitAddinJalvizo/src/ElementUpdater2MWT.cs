@@ -81,7 +81,7 @@ namespace RevitAddinJalvizo
 
             string ctyp ="";
             string needFinish="true";
-            string tno;
+            string divNo;
 
 
             // Fittings are only processed in project documents.
@@ -105,12 +105,12 @@ namespace RevitAddinJalvizo
             String DivNum = RevitAddinJalvizo.Properties.Settings.Default.DivNum.ToString();
             if (DivNum != null)
             {
-                tno = DivNum;
+                divNo = DivNum;
             }
             else
             {
                 RevitAddinJalvizo.Properties.Settings.Default.DivNum = "1";
-                tno = "1";
+                divNo = "1";
             }
 
 

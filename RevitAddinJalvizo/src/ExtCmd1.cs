@@ -70,16 +70,16 @@ namespace RevitAddinJalvizo
             }
             UserControl2 uctrl = new UserControl2();
 
-            string dis = Properties.Settings.Default.Type.ToString();
-            if (dis != null)
+            string defType = Properties.Settings.Default.Type.ToString();
+            if (defType != null)
             {
-                    if (dis == "MCQC")
+                    if (defType == "MCQC")
                             uctrl.MCQC.IsChecked = true;
-                    else if (dis == "MCSSC")
+                    else if (defType == "MCSSC")
                         uctrl.MCSSC.IsChecked = true;
-                    else if (dis == "MCCA")
+                    else if (defType == "MCCA")
                         uctrl.MCCA.IsChecked = true;
-                    else if (dis == "MCFJC")
+                    else if (defType == "MCFJC")
                         uctrl.MCFJC.IsChecked = true;
             }
 
@@ -98,19 +98,19 @@ namespace RevitAddinJalvizo
 
             
             bool? result = uctrl.ShowDialog();
-            string strdis = "";
+            string strtype = "";
             string strdiv = "";
             if (result.HasValue && result.Value == true)
             {
                 if (uctrl.MCQC.IsChecked == true)
-                        strdis = "MCQC";
+                        strtype = "MCQC";
                     else if (uctrl.MCSSC.IsChecked == true)
-                    strdis = "MCSSC";
+                    strtype = "MCSSC";
                     else if (uctrl.MCCA.IsChecked == true)
-                    strdis = "MCCA";
+                    strtype = "MCCA";
                     else if (uctrl.MCFJC.IsChecked == true)
-                    strdis = "MCFJC";
-                Properties.Settings.Default.Type = strdis;
+                    strtype = "MCFJC";
+                Properties.Settings.Default.Type = strtype;
 
                 if (uctrl.DIV1.IsChecked == true)
                     strdiv = "1";
@@ -120,7 +120,7 @@ namespace RevitAddinJalvizo
                     strdiv = "0";
                 Properties.Settings.Default.DivNum = strdiv;
 
-                if (strdis != "" && strdiv != "")
+                if (strtype != "" && strdiv != "")
                 {
                     RevitCommandId rcid = RevitCommandId.LookupCommandId("ID_RBS_CABLE_TRAY");
                     uiApp.PostCommand(rcid);
