@@ -44,25 +44,24 @@ namespace FamilyManager2020v2
         public static Family IsRevitFamilyLoaded(UIApplication uiApp)
         {
             IEnumerator<Element> enumerator = null;
-            Family family1 = null;
-            Family family2 = null;
-            var flag = false;
+            Family family = null;
+            Family loadedFamily = null;
+            var found = false;
             var activeDocument = uiApp.ActiveUIDocument.Document;
             try
             {
                 var transaction = new Transaction(activeDocument, "Family Browser Insert");
-                var filteredElementCollector1 = new FilteredElementCollector(activeDocument);
-                using (var filteredElementCollector2 = filteredElementCollector1.OfClass(typeof(Family)))
+                var collector = new FilteredElementCollector(activeDocument);
+                using (var families = collector.OfClass(typeof(Family)))
                 {
-                    enumerator = filteredElementCollector2.GetEnumerator();
+                    enumerator = families.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
-                        var current = enumerator.Current;
-                        family1 = (Family)current;
-                        if (Operators.CompareString(((Element)family1).Name, MyVars1.singleton.FamilyName, false) == 0)
+                        family = (Family)enumerator.Current;
+                        if (Operators.CompareString(family.Name, MyVars1.singleton.FamilyName, false) == 0)
                         {
-                            family2 = family1;
-                            flag = true;
+                            loadedFamily = family;
+                            found = true;
                             break;
                         }
                     }
@@ -70,7 +69,7 @@ namespace FamilyManager2020v2
             }
             catch
             { }
-            return family2;
+            return loadedFamily;
         }
 
 
@@ -81,11 +80,11 @@ namespace FamilyManager2020v2
         /// </summary>
         public static bool LoadInActiveDocuemnt(UIApplication uiApp, LoaderFileInfo lfInfo, bool needPrompt, bool silence)
         {
-            var text = string.Empty;
+            var typeName = string.Empty;
             ElementId symID = null;
-            var source = new List<string>();
+            var typeNames = new List<string>();
 
-            var isLoadedFamily = IsRevitFamilyLoaded(uiApp);
+            var loadedFamily = IsRevitFamilyLoaded(uiApp);
             
             var familyFolder = MyVars1.singleton.FamilyFolder;
             // For example, FamilyPath "C:\Lib" and FamilyName "Door" give "C:\Lib\Door.txt" and
@@ -93,35 +92,35 @@ namespace FamilyManager2020v2
             var filepathIndex = MyVars1.singleton.FamilyPath + "\\" + MyVars1.singleton.FamilyName + ".txt";
             var filepathIndexFm = MyVars1.singleton.FamilyPath + "\\" + MyVars1.singleton.FamilyName + ".fm";
 
-            if (isLoadedFamily != null)// update existing family loaded in project
+            if (loadedFamily != null)// update existing family loaded in project
             {
                 if (System.IO.File.Exists(filepathIndex))
                 {
                     try
                     {
                         var streamReader = System.IO.File.OpenText(filepathIndex);
-                        string Value = streamReader.ReadLine();
+                        string separator = streamReader.ReadLine();
                         streamReader.Close();
 
                         // The first character of the catalog's first line is used as the field
                         // separator. Row reading starts at index 1, so that header line is never
                         // read as a type.
-                        Value = Strings.Left(Value, 1);
+                        separator = Strings.Left(separator, 1);
 
 
-                        var strArray = new List<string>(System.IO.File.ReadAllLines(filepathIndex));
-                        var num = checked(strArray.Count - 1);
-                        for (var index = 1; index <= num; ++index)
+                        var lines = new List<string>(System.IO.File.ReadAllLines(filepathIndex));
+                        var lastIndex = checked(lines.Count - 1);
+                        for (var index = 1; index <= lastIndex; ++index)
                         {
-                            var strArray1 = Strings.Split(strArray[index], Value, -1, CompareMethod.Binary);
+                            var fields = Strings.Split(lines[index], separator, -1, CompareMethod.Binary);
 
                             // Only the text before the first separator is kept, with tabs removed
                             // and doubled quotes collapsed. For example, the row "Big ""A"",900"
                             // with a comma separator gives the name Big "A".
-                            strArray1[0] = strArray1[0].Replace("\t", "");
-                            strArray1[0] = strArray1[0].Replace("\"\"", "\"");
-                            text = strArray1[0];
-                            source.Add(text);
+                            fields[0] = fields[0].Replace("\t", "");
+                            fields[0] = fields[0].Replace("\"\"", "\"");
+                            typeName = fields[0];
+                            typeNames.Add(typeName);
                         }
                     }
                     catch (Exception ex)
@@ -135,15 +134,15 @@ namespace FamilyManager2020v2
                 {
                     try
                     {
-                        string[] array = System.IO.File.ReadAllLines(filepathIndexFm);
-                        foreach (string text5 in array)
+                        string[] lines = System.IO.File.ReadAllLines(filepathIndexFm);
+                        foreach (string line in lines)
                         {
-                            source.Add(text5);
+                            typeNames.Add(line);
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        ProjectData.SetProjectError(ex2);
+                        ProjectData.SetProjectError(ex);
                         ProjectData.ClearProjectError();
                     }
                 }
@@ -156,22 +155,22 @@ namespace FamilyManager2020v2
                     // to the project.
                     var transaction = new Transaction(document, "FakeLoading");
                     transaction.Start();
-                    var familySymbolIds = isLoadedFamily.GetFamilySymbolIds();
+                    var familySymbolIds = loadedFamily.GetFamilySymbolIds();
                     foreach (var id in familySymbolIds)
                     {
                         var element = document.GetElement(id) as FamilySymbol;
-                        text = element.Name;
+                        typeName = element.Name;
                         symID = element.Id;
-                        source.Add(text);
+                        typeNames.Add(typeName);
                     }
                     transaction.RollBack();
                 }
                 // lfInfo and MyVars1.singleton share the same list object, so a change made
                 // through either one shows in both.
-                lfInfo.Types = source;
+                lfInfo.Types = typeNames;
                 lfInfo.HasCatalog = true;
                 lfInfo.AllTypes = false;
-                MyVars1.singleton.Types = source;
+                MyVars1.singleton.Types = typeNames;
                 // With several types, the dialog picks one and returns its name through
                 // MyVars1.singleton.name. With one type, that name is used. With none, no type is
                 // chosen and nothing is loaded.
@@ -179,10 +178,10 @@ namespace FamilyManager2020v2
                 {
                     var localForms = new LocalForms(uiApp);
                     localForms.CreateForm("DialogTest");
-                    var flag1 = true;
+                    var showDialog = true;
                     // The dialog is shown again after each launched command. The loop ends only
                     // when the dialog closes with an empty CommandToLaunch.
-                    while (flag1)
+                    while (showDialog)
                     {
                         // CreateForm already built the dialog, so a new one is made only if it was
                         // cleared in between.
@@ -191,22 +190,21 @@ namespace FamilyManager2020v2
                         //To make sure the dialog opens just under the command.
                         localForms.DialogTestForm.Location = MyVars1.singleton.mPoint;
                         localForms.DialogTestForm.ShowDialog();
-                        var commandToLaunch = "";
-                        commandToLaunch = localForms.DialogTestForm.CommandToLaunch;
+                        var commandToLaunch = localForms.DialogTestForm.CommandToLaunch;
                         if (commandToLaunch == "")
                         {
-                            flag1 = false;
+                            showDialog = false;
                         }
                         else
                         {
                             localForms.DialogTestForm.LaunchCommand();
                         }
                     }
-                    text = MyVars1.singleton.name;
+                    typeName = MyVars1.singleton.name;
                 }
                 else
                 {
-                    text = source.FirstOrDefault();
+                    typeName = typeNames.FirstOrDefault();
                 }
                 if (lfInfo == null)
                 {
@@ -214,25 +212,24 @@ namespace FamilyManager2020v2
                 }
                 var silentLoadOption = new familyloadoptions();
                 var uiDocument = uiApp.ActiveUIDocument;
-                var document1 = uiApp.ActiveUIDocument.Document;
+                var doc = uiApp.ActiveUIDocument.Document;
                 if (lfInfo.Types != null && lfInfo.Types.Count > 0)
                 {
-                    var transaction1 = new Transaction(document1, "LoadFamily");
+                    var transaction1 = new Transaction(doc, "LoadFamily");
                     transaction1.Start();
-                    var family = isLoadedFamily;
                     FamilySymbol newSym = null;
-                    if (family != null)
+                    if (loadedFamily != null)
                     {
                         var stringSet = new HashSet<string>();
                         foreach (var type in lfInfo.Types)
                             stringSet.Add(type);
                         var elementIdList = new List<ElementId>();
-                        var filteredElementCollector = new FilteredElementCollector(document1).WherePasses(new FamilySymbolFilter(family.Id));
+                        var filteredElementCollector = new FilteredElementCollector(doc).WherePasses(new FamilySymbolFilter(loadedFamily.Id));
                         foreach (var element in filteredElementCollector.ToElements())
                         {
                             // The only type kept is one whose name is both in the list and equal
                             // to the chosen name. The first such match wins.
-                            if (stringSet.Contains(element.Name) && element.Name == text)
+                            if (stringSet.Contains(element.Name) && element.Name == typeName)
                             {
                                 if (newSym != null)
                                     continue;
@@ -251,7 +248,7 @@ namespace FamilyManager2020v2
                     {
                         try
                         {
-                            MyVars1.singleton.Symb = ((Element)newSym).Id;
+                            MyVars1.singleton.Symb = newSym.Id;
                         }
                         catch (Exception ex)
                         {
@@ -261,17 +258,17 @@ namespace FamilyManager2020v2
                     else
                     {
                         FamilySymbol typeOut = null;
-                        using (var transaction2 = new Transaction(document1, "LoadFamily2"))
+                        using (var transaction2 = new Transaction(doc, "LoadFamily2"))
                         {
                             transaction2.Start();
-                            document1.LoadFamilySymbol(lfInfo.Path, text, silentLoadOption, out typeOut);
+                            doc.LoadFamilySymbol(lfInfo.Path, typeName, silentLoadOption, out typeOut);
                             transaction2.Commit();
                         }
                         // typeOut stays null when no type with that name was loaded, and then
                         // nothing is stored.
                         if (typeOut != null & needPrompt)
                         {
-                            MyVars1.singleton.Symb = ((Element)typeOut).Id;
+                            MyVars1.singleton.Symb = typeOut.Id;
                         }
                     }
                 }
@@ -283,24 +280,24 @@ namespace FamilyManager2020v2
                     try
                     {
                         var streamReader = System.IO.File.OpenText(filepathIndex);
-                        string Value = streamReader.ReadLine();
+                        string separator = streamReader.ReadLine();
                         streamReader.Close();
 
                         // The first character of the header line is the separator, and rows are
                         // read from index 1, as in the loaded-family branch.
-                        Value = Strings.Left(Value, 1);
+                        separator = Strings.Left(separator, 1);
 
 
-                        var strArray = new List<string>(System.IO.File.ReadAllLines(filepathIndex));
-                        var num = checked(strArray.Count - 1);
-                        for (var index = 1; index <= num; ++index)
+                        var lines = new List<string>(System.IO.File.ReadAllLines(filepathIndex));
+                        var lastIndex = checked(lines.Count - 1);
+                        for (var index = 1; index <= lastIndex; ++index)
                         {
-                            var strArray1 = Strings.Split(strArray[index], Value, -1, CompareMethod.Binary);
+                            var fields = Strings.Split(lines[index], separator, -1, CompareMethod.Binary);
 
-                            strArray1[0] = strArray1[0].Replace("\t", "");
-                            strArray1[0] = strArray1[0].Replace("\"\"", "\"");
-                            text = strArray1[0];
-                            source.Add(text);
+                            fields[0] = fields[0].Replace("\t", "");
+                            fields[0] = fields[0].Replace("\"\"", "\"");
+                            typeName = fields[0];
+                            typeNames.Add(typeName);
                         }
                     }
                     catch (Exception ex)
@@ -313,15 +310,15 @@ namespace FamilyManager2020v2
                 {
                     try
                     {
-                        string[] array = System.IO.File.ReadAllLines(filepathIndexFm);
-                        foreach (string text5 in array)
+                        string[] lines = System.IO.File.ReadAllLines(filepathIndexFm);
+                        foreach (string line in lines)
                         {
-                            source.Add(text5);
+                            typeNames.Add(line);
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        ProjectData.SetProjectError(ex2);
+                        ProjectData.SetProjectError(ex);
                         ProjectData.ClearProjectError();
                     }
                 }
@@ -344,26 +341,26 @@ namespace FamilyManager2020v2
                         foreach (var id in familySymbolIds)
                         {
                             var element = document.GetElement(id);
-                            text = element.Name;
+                            typeName = element.Name;
                             symID = id;
-                            source.Add(text);
+                            typeNames.Add(typeName);
                         }
                     }
                     transaction.RollBack();
                 }
-                lfInfo.Types = source;
+                lfInfo.Types = typeNames;
                 lfInfo.HasCatalog = true;
                 lfInfo.AllTypes = false;
-                MyVars1.singleton.Types = source;
+                MyVars1.singleton.Types = typeNames;
                 // The cache is written only when it does not already exist and types were found,
                 // one type name per line. The next call then reads it instead of the catalog or
                 // the family file. This code never rewrites an existing cache.
-                if (!System.IO.File.Exists(filepathIndexFm) && source.Count > 0)
+                if (!System.IO.File.Exists(filepathIndexFm) && typeNames.Count > 0)
                 {
                     try
                     {
                         var streamWriter = new System.IO.StreamWriter(filepathIndexFm);
-                        foreach (var line in source)
+                        foreach (var line in typeNames)
                         {
                             streamWriter.WriteLine(line);
                         }
@@ -381,30 +378,29 @@ namespace FamilyManager2020v2
                 {
                     var localForms = new LocalForms(uiApp);
                     localForms.CreateForm("DialogTest");
-                    var flag1 = true;
-                    while (flag1)
+                    var showDialog = true;
+                    while (showDialog)
                     {
                         if (localForms.DialogTestForm == null)
                             localForms.DialogTestForm = new DialogTest(uiApp);
                         //To make sure the dialog opens just under the command.
                         localForms.DialogTestForm.Location = MyVars1.singleton.mPoint;
                         localForms.DialogTestForm.ShowDialog();
-                        var commandToLaunch = "";
-                        commandToLaunch = localForms.DialogTestForm.CommandToLaunch;
+                        var commandToLaunch = localForms.DialogTestForm.CommandToLaunch;
                         if (commandToLaunch == "")
                         {
-                            flag1 = false;
+                            showDialog = false;
                         }
                         else
                         {
                             localForms.DialogTestForm.LaunchCommand();
                         }
                     }
-                    text = MyVars1.singleton.name;
+                    typeName = MyVars1.singleton.name;
                 }
                 else
                 {
-                    text = source.FirstOrDefault();
+                    typeName = typeNames.FirstOrDefault();
                 }
                 if (lfInfo == null)
                 {
@@ -412,27 +408,27 @@ namespace FamilyManager2020v2
                 }
                 var silentLoadOption = new familyloadoptions();
                 var uiDocument = uiApp.ActiveUIDocument;
-                var document1 = uiApp.ActiveUIDocument.Document;
+                var doc = uiApp.ActiveUIDocument.Document;
                 if (lfInfo.Types != null)
                 {
                     FamilySymbol typeOut = null;
-                    using (Transaction transaction1 = new Transaction(document1, "LoadFamily"))
+                    using (Transaction transaction1 = new Transaction(doc, "LoadFamily"))
                     {
                         transaction1.Start();
                         // Each list entry equal to the chosen name is loaded. If there are duplicates,
                         // typeOut keeps the result of the last load.
                         foreach (string type in lfInfo.Types)
                         {
-                            if (text == type)
+                            if (typeName == type)
                             {
-                                document1.LoadFamilySymbol(lfInfo.Path, type, (IFamilyLoadOptions)silentLoadOption, out typeOut);
+                                doc.LoadFamilySymbol(lfInfo.Path, type, silentLoadOption, out typeOut);
                             }
                         }
                         transaction1.Commit();
                     }
                     // The id is stored only when needPrompt is set and a type was actually loaded.
                     if (typeOut != null & needPrompt)
-                        MyVars1.singleton.Symb = ((Element)typeOut).Id;
+                        MyVars1.singleton.Symb = typeOut.Id;
                 }
             }
 
@@ -449,8 +445,7 @@ namespace FamilyManager2020v2
 
             public bool CanExecute(UIDocument document, object data, ElementId dropViewId)
             {
-                var flag = true;
-                return flag;
+                return true;
             }
 
             public void Execute(UIDocument document, object data)
@@ -507,8 +502,7 @@ namespace FamilyManager2020v2
 
             public void CreateForm(string nameForm)
             {
-                String r = nameForm;
-                if (r == "DialogTest")
+                if (nameForm == "DialogTest")
                 {
                     DialogTestForm = new DialogTest(mUI);
                     return; 
@@ -517,8 +511,7 @@ namespace FamilyManager2020v2
 
             public void AssignChildToLocalForm(System.Windows.Forms.Form childForm)
             {
-                String r = childForm.Name;
-                if (r == "DialogTest")
+                if (childForm.Name == "DialogTest")
                 {
                     DialogTestForm = (DialogTest)childForm;
                     return;
@@ -527,8 +520,7 @@ namespace FamilyManager2020v2
 
             public void LaunchDialogCommand(System.Windows.Forms.Form childForm)
             {
-                String r = childForm.Name;
-                if (r == "DialogTest")
+                if (childForm.Name == "DialogTest")
                 {
                     DialogTest t = (DialogTest)childForm;
                     t.LaunchCommand();
