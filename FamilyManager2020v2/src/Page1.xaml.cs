@@ -24,8 +24,8 @@ namespace FamilyManager2020v2
     public partial class Page1 : Page, IDockablePaneProvider
     {
 
-  private RequestHandler m_Handler1;
-  private ExternalEvent m_ExEvent1;
+  private RequestHandler m_Handler;
+  private ExternalEvent m_ExEvent;
 
   public string SelectedImagePath { get; set; }
   public List<Item> Items { get; set; }
@@ -39,8 +39,8 @@ namespace FamilyManager2020v2
   /// </summary>
   private void MakeRequest(RequestId request)
   {
-    m_Handler1.Request.Make( request );
-    m_ExEvent1.Raise();
+    m_Handler.Request.Make( request );
+    m_ExEvent.Raise();
   }
 
   /// <summary>
@@ -58,8 +58,8 @@ namespace FamilyManager2020v2
         {
             InitializeComponent();
 
-            m_Handler1 = handler;
-            m_ExEvent1 = exEvent;
+            m_Handler = handler;
+            m_ExEvent = exEvent;
         }
 
         public void SetupDockablePane(DockablePaneProviderData data)
@@ -80,8 +80,8 @@ namespace FamilyManager2020v2
             System.Windows.Forms.FolderBrowserDialog d = new System.Windows.Forms.FolderBrowserDialog();
             d.Description = "Select Families folder";
             d.SelectedPath = MyVars1.singleton.FamilyPathSet;
-            System.Windows.Forms.DialogResult result2 = d.ShowDialog();
-            if (result2 != System.Windows.Forms.DialogResult.OK) return;
+            System.Windows.Forms.DialogResult result = d.ShowDialog();
+            if (result != System.Windows.Forms.DialogResult.OK) return;
             // The chosen path is written to Settings.ini in the install folder. The tree is only
             // built on load, so the new folder is used after a restart.
             string InstallFolder = _InstallPath();
@@ -133,23 +133,23 @@ namespace FamilyManager2020v2
                 {
 
 
-                    TreeViewItem item1 = new TreeViewItem();
-                    item1.Header = d.Substring(d.LastIndexOf("\\") + 1);
+                    TreeViewItem item = new TreeViewItem();
+                    item.Header = d.Substring(d.LastIndexOf("\\") + 1);
 
-                    item1.Tag = d;
-                    item1.ToolTip = d;
-                    item1.FontWeight = FontWeights.Normal;
-                    item1.Items.Add(dummyNode);
-                    item1.Expanded += new RoutedEventHandler(folder_Expanded);
+                    item.Tag = d;
+                    item.ToolTip = d;
+                    item.FontWeight = FontWeights.Normal;
+                    item.Items.Add(dummyNode);
+                    item.Expanded += new RoutedEventHandler(folder_Expanded);
 
-                    List<string> _val = new List<string>();
+                    List<string> rfaFiles = new List<string>();
                     // A folder with no .rfa anywhere beneath it is left out. The search scans its
                     // whole subtree.
-                    _val.AddRange(Directory.GetFiles(d, "*.rfa", SearchOption.AllDirectories));
-                    if (_val.Count == 0) { }
+                    rfaFiles.AddRange(Directory.GetFiles(d, "*.rfa", SearchOption.AllDirectories));
+                    if (rfaFiles.Count == 0) { }
                     else
                     {
-                        treeView1.Items.Add(item1);
+                        treeView1.Items.Add(item);
                     }
                 }
             }
@@ -240,8 +240,7 @@ namespace FamilyManager2020v2
 
             foreach (string subdir in Directory.GetDirectories(dir))
             {
-                string newdir = subdir;
-                if (FileExistsRecursive(newdir, fileType))
+                if (FileExistsRecursive(subdir, fileType))
                 {
                     return true;
                 }
@@ -273,9 +272,9 @@ namespace FamilyManager2020v2
                         subitem.FontWeight = FontWeights.Normal;
                         subitem.Items.Add(dummyNode);
                         subitem.Expanded += new RoutedEventHandler(folder_Expanded);
-                        List<string> _val = new List<string>();
-                        _val.AddRange(Directory.GetFiles(item.Tag.ToString() + "\\" + det, "*.rfa", SearchOption.AllDirectories));
-                        if (_val.Count == 0) { }
+                        List<string> rfaFiles = new List<string>();
+                        rfaFiles.AddRange(Directory.GetFiles(item.Tag.ToString() + "\\" + det, "*.rfa", SearchOption.AllDirectories));
+                        if (rfaFiles.Count == 0) { }
                         else
                         {
                             item.Items.Add(subitem);
@@ -304,8 +303,7 @@ namespace FamilyManager2020v2
         {
             if (node == null) throw new ArgumentNullException();
             // Tag holds the folder's full path. A null Tag becomes "".
-            string result = Convert.ToString(node.Tag);
-            return result;
+            return Convert.ToString(node.Tag);
         }
 
         private void treeView1_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -317,13 +315,13 @@ namespace FamilyManager2020v2
                 Filt.Text = "";
             }
             TreeView tree = (TreeView)sender;
-            TreeViewItem temp = (TreeViewItem)tree.SelectedItem;
-            selectedFolder = GetFullPath(temp);
+            TreeViewItem selectedItem = (TreeViewItem)tree.SelectedItem;
+            selectedFolder = GetFullPath(selectedItem);
             if (selectedFolder != "")
             {
                 chkbranding(selectedFolder);
                 string ftxt = Filt.Text;
-                FileExistsRFARecursive(selectedFolder + "\\", ".rfa", ftxt);
+                ListFamilyFiles(selectedFolder + "\\", ".rfa", ftxt);
             }
         }
 
@@ -335,40 +333,40 @@ namespace FamilyManager2020v2
         /// </summary>
         private void chkbranding(string selectedFolder)
         {
-            string[] insidename = selectedFolder.Split(Path.DirectorySeparatorChar);
-            int ii = insidename.Length;
+            string[] folderNames = selectedFolder.Split(Path.DirectorySeparatorChar);
+            int depth = folderNames.Length;
 
-            bool _f = true;
-            string selectedFolder2 = "";
+            bool searching = true;
+            string brandingFolder = "";
 
-            while (_f && ii > 0)
+            while (searching && depth > 0)
             {
-                selectedFolder2 = "";
-                for (int i = 0; i < ii; i++)
+                brandingFolder = "";
+                for (int i = 0; i < depth; i++)
                 {
-                    if (selectedFolder2 == "")
+                    if (brandingFolder == "")
                     {
-                        selectedFolder2 = insidename[i];
+                        brandingFolder = folderNames[i];
                     }
                     else
                     {
-                        selectedFolder2 = selectedFolder2 + "\\" + insidename[i];
+                        brandingFolder = brandingFolder + "\\" + folderNames[i];
                     }
                 }
                 
-                if (System.IO.File.Exists(selectedFolder2 + "\\Resources\\Settings.ini"))
+                if (System.IO.File.Exists(brandingFolder + "\\Resources\\Settings.ini"))
                 {
-                    _f = false;
+                    searching = false;
                     break;
                 }
-                ii--;
+                depth--;
             }
-            if (_f == false)
+            if (searching == false)
             {
 
 
 
-                Inifile _ini = new Inifile(selectedFolder2 + "\\Resources\\Settings.ini");
+                Inifile _ini = new Inifile(brandingFolder + "\\Resources\\Settings.ini");
 
                 company.Text = _ini.IniReadValue("Branding", "CompanyName");
                 Address1.Text = _ini.IniReadValue("Branding", "Address1");
@@ -387,9 +385,9 @@ namespace FamilyManager2020v2
                 MyVars1.singleton.HideMnu = _hidemnu;
                 MyVars1.singleton.ImagType = _imgtype;
                 MyVars1.singleton.DocType = _doctype;
-                MyVars1.singleton.FamilyNameIniPath = selectedFolder2;
+                MyVars1.singleton.FamilyNameIniPath = brandingFolder;
 
-                string _imageFile = selectedFolder2 + "\\Resources\\companylogo.png";
+                string _imageFile = brandingFolder + "\\Resources\\companylogo.png";
                 imgTitle.Source = new BitmapImage(new Uri(_imageFile));
                 if (MyVars1.singleton.HideMnu == "true")
                 {
@@ -485,14 +483,14 @@ namespace FamilyManager2020v2
             // An association must exist for DocType, or nothing is opened.
             if (fai.Exists)
             {
-                string permis = selectedFolder + "\\" + fileName + MyVars1.singleton.DocType;
-                if (File.Exists(permis))
+                string docPath = selectedFolder + "\\" + fileName + MyVars1.singleton.DocType;
+                if (File.Exists(docPath))
                 {
-                    Process.Start(permis);
+                    Process.Start(docPath);
                 }
                 else
                 {
-                    TaskDialog.Show("Error", "File " + permis + " not found.");
+                    TaskDialog.Show("Error", "File " + docPath + " not found.");
                 }
             }
             else
@@ -510,7 +508,7 @@ namespace FamilyManager2020v2
             if (selectedFolder != "")
             {
                 string ftxt = Filt.Text;
-                FileExistsRFARecursive(selectedFolder + "\\", ".rfa", ftxt);
+                ListFamilyFiles(selectedFolder + "\\", ".rfa", ftxt);
             }
 
         }
@@ -530,14 +528,13 @@ namespace FamilyManager2020v2
         /// Lists only the files directly in dir, not its subfolders. Items is rebuilt on every
         /// call.
         /// </summary>
-        private void FileExistsRFARecursive(string dir, string fileType, string Filttxt)
+        private void ListFamilyFiles(string dir, string fileType, string Filttxt)
         {
-            string basefolder = dir;
             string installpath = _InstallPath();
             string tiptxt = "";
 
             Items = new List<Item>();
-            foreach (string f in Directory.GetFiles(basefolder))
+            foreach (string f in Directory.GetFiles(dir))
             {
                 if (f.Contains(fileType))
                 {
@@ -546,8 +543,8 @@ namespace FamilyManager2020v2
                     if (Filttxt == "")
                     {
 
-                        string _f = Path.GetFileNameWithoutExtension(f);
-                        string fpath = Path.GetDirectoryName(f) + "\\" + _f;
+                        string name = Path.GetFileNameWithoutExtension(f);
+                        string fpath = Path.GetDirectoryName(f) + "\\" + name;
                         string imgscr = "";
                         string docscr = "";
                         // The image is the family path plus ImagType. For example, "Door.rfa" with
@@ -581,14 +578,14 @@ namespace FamilyManager2020v2
                               new StreamReader(fpath + ".snm"))
                             {
 
-                                _f = file.ReadLine();
+                                name = file.ReadLine();
                                 file.DiscardBufferedData();
                                 file.Close();
                             }
                         }
 
                         Item _itm = new Item();
-                        _itm.Name = _f;
+                        _itm.Name = name;
                         _itm.Tip = tiptxt;
                         _itm.PictureID = imgscr;
                         _itm.PictureIDover = docscr;
@@ -602,8 +599,8 @@ namespace FamilyManager2020v2
                         // file names with no .snm lookup.
                         if (f.ToLower().Contains(Filttxt.ToLower()))
                         {
-                            string _f = Path.GetFileNameWithoutExtension(f);
-                            string fpath = Path.GetDirectoryName(f) + "\\" + _f;
+                            string name = Path.GetFileNameWithoutExtension(f);
+                            string fpath = Path.GetDirectoryName(f) + "\\" + name;
                             string imgscr = "";
                             string docscr = "";
                             if (File.Exists(fpath + MyVars1.singleton.ImagType))
@@ -627,7 +624,7 @@ namespace FamilyManager2020v2
                             }
 
                             Item _itm = new Item();
-                            _itm.Name = _f;
+                            _itm.Name = name;
                             _itm.Tip = tiptxt;
                             _itm.PictureID = imgscr;
                             _itm.PictureIDover = docscr;
@@ -653,7 +650,7 @@ namespace FamilyManager2020v2
                 // Clears the filter, then lists the current folder unfiltered.
                 Filt.Text = "";
                 string ftxt = Filt.Text;
-                FileExistsRFARecursive(selectedFolder + "\\", ".rfa", ftxt);
+                ListFamilyFiles(selectedFolder + "\\", ".rfa", ftxt);
             }
         }
     }
