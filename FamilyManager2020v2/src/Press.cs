@@ -45,7 +45,7 @@ public class Press
   {
     // The character is used directly as a virtual-key code, so only characters whose codes match
     // one, such as 'A' to 'Z' and '0' to '9', map to the intended key.
-    uint scanCode = MapVirtualKey( letter, 0 );
+    uint scanCode = MapVirtualKey( letter, (uint)MVK_MAP_TYPE.VKEY_TO_SCANCODE );
     uint lParamDown = ( (uint)WH_KEYBOARD_LPARAM.KEYDOWN ) | ( scanCode << 16 );
     // The key-up form sets bit 30 (key was down) and bit 31 (key released), with a repeat count of
     // 1.
