@@ -188,29 +188,29 @@ namespace FamilyManager2020v2
             Stream stream = GetType().Assembly.GetManifestResourceStream(embeddedPath);
             BmpBitmapDecoder decoder = new BmpBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             BitmapFrame frame = decoder.Frames[0];
-            return frame as ImageSource;
+            return frame;
         }
 
-        private ImageSource BmpImageSourceFromFile(string sSrcFile, string inipath)
+        private ImageSource BmpImageSourceFromFile(string sSrcFile, string installpath)
         {
-            Stream stream = File.Open(inipath + "\\Resources\\" + sSrcFile, FileMode.Open, FileAccess.Read, FileShare.None);
+            Stream stream = File.Open(installpath + "\\Resources\\" + sSrcFile, FileMode.Open, FileAccess.Read, FileShare.None);
             // With BitmapCacheOption.Default decoding may be deferred, so this stream has to stay
             // readable while the image is in use.
             BmpBitmapDecoder decoder = new BmpBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             BitmapFrame frame = decoder.Frames[0];
-            return frame as ImageSource;
+            return frame;
         }
 
-        private ImageSource PngImageSourceFromFile(string sSrcFile, string inipath)
+        private ImageSource PngImageSourceFromFile(string sSrcFile, string installpath)
         {
-            Stream stream = File.Open(inipath + "\\Resources\\" + sSrcFile, FileMode.Open, FileAccess.Read, FileShare.None);
+            Stream stream = File.Open(installpath + "\\Resources\\" + sSrcFile, FileMode.Open, FileAccess.Read, FileShare.None);
             // OnLoad decodes the whole image at creation. Freeze then makes the frame immutable
             // and usable from other threads.
             BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             BitmapFrame frame = decoder.Frames.First();
             frame.Freeze();
             stream.Close();
-            return frame as ImageSource;
+            return frame;
         }
 
         public static String _InstallPath()
