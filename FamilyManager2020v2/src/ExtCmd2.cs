@@ -75,11 +75,11 @@ namespace FamilyManager2020v2
                     {
                         string installpath = ExtApp._InstallPath();
                         Inifile _ini = new Inifile(installpath + "\\Resources\\Settings.ini");
-                        string dropredmine = _ini.IniReadValue("Settings", "DropOff");
+                        string dropOff = _ini.IniReadValue("Settings", "DropOff");
 
                         // The comparison ignores case. Any other value, including an empty one,
                         // selects drag-drop.
-                        if (dropredmine.ToUpper() == "TRUE")
+                        if (dropOff.ToUpper() == "TRUE")
                         {
                             UIDocument uidoc = uiApp.ActiveUIDocument;
                             FamilySymbol fsym = uidoc.Document.GetElement(loadedElementId) as FamilySymbol;
@@ -96,16 +96,14 @@ namespace FamilyManager2020v2
                         }
                         else
                         {
-                            LoadHelper.LoadedFamilyDropHandler lfHdlrSource = new LoadHelper.LoadedFamilyDropHandler();
-                            
                             // The cursor is set to the centre again just before the drag starts.
                             wf.Cursor.Position = new System.Drawing.Point(x_mid, y_mid);
 
                             UIDocument uidoc = uiApp.ActiveUIDocument;
                             if (uidoc.ActiveView.CanBePrinted == true)
                             {
-                                LoadHelper.LoadedFamilyDropHandler lfHdlrSource2 = new LoadHelper.LoadedFamilyDropHandler();
-                                UIApplication.DoDragDrop(loadedElementId, lfHdlrSource2);
+                                LoadHelper.LoadedFamilyDropHandler dropHandler = new LoadHelper.LoadedFamilyDropHandler();
+                                UIApplication.DoDragDrop(loadedElementId, dropHandler);
                             }
                             else
                             {

@@ -38,7 +38,7 @@ namespace FamilyManager2020v2
             try
             {
                 MessageBox.Show("Command 3");
-                go2();
+                PlaceDoor();
                 return Result.Succeeded;
             }
             catch (Exception ex)
@@ -53,7 +53,7 @@ namespace FamilyManager2020v2
         /// handler or ExtCmd99 has set it. It takes the first door type the collector returns, not
         /// one chosen by name. With no door types loaded, _memberType is null.
         /// </summary>
-        public static void go2()
+        public static void PlaceDoor()
         {
             UIApplication uiapp = MyVars1.singleton.UIAPP;
             FilteredElementCollector col = new FilteredElementCollector(uiapp.ActiveUIDocument.Document);
