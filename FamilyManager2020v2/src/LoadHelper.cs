@@ -479,7 +479,7 @@ namespace FamilyManager2020v2
                     }
                     else
                     {
-                        System.Windows.MessageBox.Show(ex.Message.ToString());
+                        System.Windows.MessageBox.Show(ex.Message);
                     }
                 }
             }
