@@ -1727,27 +1727,27 @@ namespace RevitAddinJalvizoTrunking
         string fm = "";
         string opts = PTNOwords[5];
 
-        string n4 = pA;
+        string ptno = pA;
         if (opts.Contains('M'))
         {
-          n4 = n4 + "AM";
+          ptno = ptno + "AM";
         }
         // Only angles above 95 degrees add the fabricated-angle suffix. For angle "135", the part
         // number gains "FP135".
         if (ang != "" && Convert.ToDouble(ang) > 95)
         {
-          n4 = n4 + "FP" + ang.ToString();
+          ptno = ptno + "FP" + ang.ToString();
         }
-        n4 = n4 + fm;
+        ptno = ptno + fm;
         if (opts.Contains('G'))
         {
-          n4 = n4 + "-DG";
+          ptno = ptno + "-DG";
         }
         if (opts.Contains('F'))
         {
-          n4 = n4 + "-SF";
+          ptno = ptno + "-SF";
         }
-        RetPtno = n4;
+        RetPtno = ptno;
       }
 
       if (type == "Tee")
@@ -1771,21 +1771,21 @@ namespace RevitAddinJalvizoTrunking
         string fm = "";
         string opts = PTNOwords[5];
 
-        string n4 = pA;
+        string ptno = pA;
         if (opts.Contains('M'))
         {
-          n4 = n4 + "AM";
+          ptno = ptno + "AM";
         }
-        n4 = n4 + fm;
+        ptno = ptno + fm;
         if (opts.Contains('G'))
         {
-          n4 = n4 + "-DG";
+          ptno = ptno + "-DG";
         }
         if (opts.Contains('F'))
         {
-          n4 = n4 + "-SF";
+          ptno = ptno + "-SF";
         }
-        RetPtno = n4;
+        RetPtno = ptno;
       }
       else if (type == "Trunk")
       {
@@ -1813,35 +1813,35 @@ namespace RevitAddinJalvizoTrunking
         {
           fm = "C";
         }
-        string n4 = rg;
+        string ptno = rg;
         if (opts.Contains('M'))
         {
-          n4 = n4 + "AM";
+          ptno = ptno + "AM";
         }
-        n4 = n4 + fm;
+        ptno = ptno + fm;
         if (opts.Contains('S'))
         {
           if (rg == "MM1" || rg == "MM2" || rg == "MM3" || rg == "MM4")
           {
             // For the MM ranges, the self-adhesive option rewrites the prefix instead of appending
             // "-SA". For example, "MM2" becomes "MMS2".
-            string rgout2 = n4.Substring(2);
-            n4 = "MMS" + rgout2;
+            string rgout2 = ptno.Substring(2);
+            ptno = "MMS" + rgout2;
           }
           else
           {
-            n4 = n4 + "-SA";
+            ptno = ptno + "-SA";
           }
         }
         if (opts.Contains('G'))
         {
-          n4 = n4 + "-DG";
+          ptno = ptno + "-DG";
         }
         if (opts.Contains('F'))
         {
-          n4 = n4 + "-SF";
+          ptno = ptno + "-SF";
         }
-        RetPtno = n4;
+        RetPtno = ptno;
       }
       return RetPtno;
 
@@ -1853,7 +1853,7 @@ namespace RevitAddinJalvizoTrunking
     /// </summary>
     public static string getDesc(string[] PTNOwords, string type, string OrgTxt)
     {
-      string RetPtno = OrgTxt;
+      string RetDesc = OrgTxt;
 
       if (type == "Elbow")
       {
@@ -1876,33 +1876,33 @@ namespace RevitAddinJalvizoTrunking
         string fm = "";
         string opts = PTNOwords[5];
 
-        string n4 = RetPtno;
+        string desc = RetDesc;
 
 
 
         if (opts.Contains('M'))
         {
-          n4 = n4 + " Antimicrobial,";
+          desc = desc + " Antimicrobial,";
         }
         if (ang != "" && Convert.ToDouble(ang) > 95)
         {
-          n4 = n4 + " Fabricated angle " + ang + "°,";
+          desc = desc + " Fabricated angle " + ang + "°,";
         }
-        n4 = n4 + fm;
+        desc = desc + fm;
         if (opts.Contains('G'))
         {
-          n4 = n4 + " + Data Guides";
+          desc = desc + " + Data Guides";
         }
         if (opts.Contains('F'))
         {
-          n4 = n4 + " + Security Fittings";
+          desc = desc + " + Security Fittings";
         }
         if (opts.Contains('E') && pA == "E")
         {
-          n4 = n4 + " + To include Ext Screening";
+          desc = desc + " + To include Ext Screening";
         }
 
-        RetPtno = n4 + ".";
+        RetDesc = desc + ".";
       }
 
       if (type == "Tee")
@@ -1927,27 +1927,27 @@ namespace RevitAddinJalvizoTrunking
         string opts = PTNOwords[5];
 
        
-        string n4 = RetPtno;
+        string desc = RetDesc;
         if (opts.Contains('M'))
         {
-          n4 = n4 + " Antimicrobial, ";
+          desc = desc + " Antimicrobial, ";
         }
 
-        n4 = n4 + fm;
+        desc = desc + fm;
         if (opts.Contains('G'))
         {
-          n4 = n4 + " + Data Guides";
+          desc = desc + " + Data Guides";
         }
         if (opts.Contains('F'))
         {
-          n4 = n4 + " + Security Fittings";
+          desc = desc + " + Security Fittings";
         }
         if (opts.Contains('E'))
         {
-          n4 = n4 + " + To include Ext Screening";
+          desc = desc + " + To include Ext Screening";
         }
 
-        RetPtno = n4 + ".";
+        RetDesc = desc + ".";
       }
       else if (type == "Trunk")
       {
@@ -1975,27 +1975,27 @@ namespace RevitAddinJalvizoTrunking
         {
           fm = " Charcoal,";
         }
-        string n4 = RetPtno;
+        string desc = RetDesc;
         if (opts.Contains('M'))
         {
-          n4 = n4 + " Antimicrobial,";
+          desc = desc + " Antimicrobial,";
         }
-        n4 = n4 + fm;
+        desc = desc + fm;
         if (opts.Contains('G'))
         {
-          n4 = n4 + " + Data Guides";
+          desc = desc + " + Data Guides";
         }
         if (opts.Contains('F'))
         {
-          n4 = n4 + " + Security Fittings";
+          desc = desc + " + Security Fittings";
         }
         if (opts.Contains('S'))
         {
 
-          n4 = n4 + " + Self Adhesive";
+          desc = desc + " + Self Adhesive";
 
         }
-        RetPtno = n4 + ".";
+        RetDesc = desc + ".";
 
       }
       else if (type == "Joint")
@@ -2025,28 +2025,28 @@ namespace RevitAddinJalvizoTrunking
         {
           fm = " Charcoal,";
         }
-        string n4 = RetPtno;
+        string desc = RetDesc;
         if (opts.Contains('M'))
         {
-          n4 = n4 + " Antimicrobial,";
+          desc = desc + " Antimicrobial,";
         }
-        n4 = n4 + fm;
+        desc = desc + fm;
         if (opts.Contains('G'))
         {
-          n4 = n4 + " + Data Guides";
+          desc = desc + " + Data Guides";
         }
         if (opts.Contains('F'))
         {
-          n4 = n4 + " + Security Fittings";
+          desc = desc + " + Security Fittings";
         }
         
 
-        RetPtno = n4 + ".";
+        RetDesc = desc + ".";
       }
 
 
 
-      return RetPtno;
+      return RetDesc;
 
     }
 
