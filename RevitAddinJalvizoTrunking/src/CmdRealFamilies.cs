@@ -493,18 +493,18 @@ namespace RevitAddinJalvizoTrunking
                                 {
                                     dblLen -= dim2;
 
-                                    FamilyInstance familyInstance5 =
+                                    FamilyInstance familyInstance =
                                         doc.Create.NewFamilyInstance(new XYZ(0, 0, 0), csymbol,
                                             doc.ActiveView, StructuralType.NonStructural);
-                                    familyInstance5.Location.Move(connectionPoint);
-                                    Rotit(connectionPoint, direction, doc, familyInstance5.Id);
+                                    familyInstance.Location.Move(connectionPoint);
+                                    Rotit(connectionPoint, direction, doc, familyInstance.Id);
                                     // Only runs whose ends differ in height are sloped. For these,
                                     // the piece is turned again about the first connector's
                                     // origin, first to its BasisX and then to -Y.
                                     if (!ElementUpdater1.sameDbl(connectionPoint.Z, lineEnd.Z))
                                     {
-                                        Rotit(porig, porigbx, doc, familyInstance5.Id);
-                                        Rotit(porig, axidir, doc, familyInstance5.Id);
+                                        Rotit(porig, porigbx, doc, familyInstance.Id);
+                                        Rotit(porig, axidir, doc, familyInstance.Id);
 
                                     }
 
@@ -512,12 +512,12 @@ namespace RevitAddinJalvizoTrunking
                                     // ParentElementIdTrunk. If the family lacks that parameter,
                                     // placement stops and false is returned. Any pieces already
                                     // placed remain.
-                                    OK = pushparam(familyInstance5, "ParentElementIdTrunk", PipeId.ToString(), "Set", itemMarkLookup);
+                                    OK = pushparam(familyInstance, "ParentElementIdTrunk", PipeId.ToString(), "Set", itemMarkLookup);
                                     if (!OK) { return false; }
                                     // Length is set through a display string in millimetres, such
                                     // as "3000 mm", so the unit is parsed by the API rather than
                                     // converted here.
-                                    OK = pushparam(familyInstance5, "Length", dim2.ToString() + " mm", "SetValueString", itemMarkLookup);
+                                    OK = pushparam(familyInstance, "Length", dim2.ToString() + " mm", "SetValueString", itemMarkLookup);
                                     if (!OK) { return false; }
                                     XYZ pend1 = line.Origin;
                                     // The piece length is turned back from millimetres to feet
@@ -528,7 +528,7 @@ namespace RevitAddinJalvizoTrunking
                                     // other value turns it off.
                                     if (han == "1")
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Handed");
+                                        Parameter p = familyInstance.LookupParameter("Handed");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "Yes")
@@ -539,7 +539,7 @@ namespace RevitAddinJalvizoTrunking
                                     }
                                     else
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Handed");
+                                        Parameter p = familyInstance.LookupParameter("Handed");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "No")
@@ -553,10 +553,10 @@ namespace RevitAddinJalvizoTrunking
                                     // The Flipped setting follows what getconsMulti reports for
                                     // the new instance. This overwrites the spec type read from
                                     // part 1 above.
-                                    typ = ElementUpdater1.getconsMulti(familyInstance5.Id, doc, "Family");
+                                    typ = ElementUpdater1.getconsMulti(familyInstance.Id, doc, "Family");
                                     if (typ == "Flip")
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Flipped");
+                                        Parameter p = familyInstance.LookupParameter("Flipped");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "Yes")
@@ -567,7 +567,7 @@ namespace RevitAddinJalvizoTrunking
                                     }
                                     else
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Flipped");
+                                        Parameter p = familyInstance.LookupParameter("Flipped");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "No")
@@ -577,19 +577,19 @@ namespace RevitAddinJalvizoTrunking
                                         }
                                         
                                     }
-                                    Parameter jr = familyInstance5.LookupParameter("JointRight");
+                                    Parameter jr = familyInstance.LookupParameter("JointRight");
                                     if (jr != null)
                                     {
                                         jr.Set(1);
                                     }
-                                    Parameter Spec = familyInstance5.LookupParameter("Jalvizo Spec");
+                                    Parameter Spec = familyInstance.LookupParameter("Jalvizo Spec");
                                     if (Spec != null && Spec.AsString() != nm)
                                     {
                                         Spec.Set(nm);
                                     }
-                                    string cat4 = "";
-                                    string cat5 = "";
-                                    Parameter Spec2 = familyInstance5.LookupParameter("Jalvizo Spec");
+                                    string opts = "";
+                                    string nums = "";
+                                    Parameter Spec2 = familyInstance.LookupParameter("Jalvizo Spec");
 
                                     if (Spec2 != null && Spec2.HasValue)
                                     {
@@ -597,56 +597,56 @@ namespace RevitAddinJalvizoTrunking
                                         // Part 2 of the spec carries the fitting flags and part 1
                                         // carries the colour letters. A spec with fewer than three
                                         // parts throws here.
-                                        cat4 = Spec2.AsString().Split('-')[2];
-                                        cat5 = Spec2.AsString().Split('-')[1];
+                                        opts = Spec2.AsString().Split('-')[2];
+                                        nums = Spec2.AsString().Split('-')[1];
                                     }
                                     // An "F" in part 2 turns on SecurityFittings, and anything
                                     // else turns it off. The value is only written when it
                                     // differs.
-                                    if (cat4.Contains("F"))
+                                    if (opts.Contains("F"))
                                     {
-                                        Parameter Left1 = familyInstance5.LookupParameter("SecurityFittings");
-                                        if (Left1 != null)
+                                        Parameter sf = familyInstance.LookupParameter("SecurityFittings");
+                                        if (sf != null)
                                         {
-                                            if (Left1.AsValueString() == "No")
+                                            if (sf.AsValueString() == "No")
                                             {
-                                                Left1.Set(1);
+                                                sf.Set(1);
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        Parameter Left1 = familyInstance5.LookupParameter("SecurityFittings");
-                                        if (Left1 != null)
+                                        Parameter sf = familyInstance.LookupParameter("SecurityFittings");
+                                        if (sf != null)
                                         {
-                                            if (Left1.AsValueString() == "Yes")
+                                            if (sf.AsValueString() == "Yes")
                                             {
-                                                Left1.Set(0);
+                                                sf.Set(0);
                                             }
                                         }
                                     }
                                     // Colour letters are checked in the order W, C, then G, and
                                     // White is the default. A part that contains more than one of
                                     // these letters takes the first match in that order.
-                                    if (cat5.Contains("W"))
+                                    if (nums.Contains("W"))
                                     {
 
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_White", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_White", "CentreSection");
                                     }
-                                    else if (cat5.Contains("C"))
+                                    else if (nums.Contains("C"))
                                     {
 
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_Charcoal", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_Charcoal", "CentreSection");
                                     }
-                                    else if (cat5.Contains("G"))
+                                    else if (nums.Contains("G"))
                                     {
 
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_LightGrey", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_LightGrey", "CentreSection");
 
                                     }
                                     else
                                     {
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_White", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_White", "CentreSection");
                                     }
 
                                     // The next piece starts where this one ends. The line is then
@@ -667,36 +667,36 @@ namespace RevitAddinJalvizoTrunking
                                     CompatibilityMethods.ClearSelection2(UiApp.ActiveUIDocument.Selection);
 
                                     ICollection<ElementId> tidlist = new Collection<ElementId>();
-                                    ElementId tid = familyInstance5.Id;
+                                    ElementId tid = familyInstance.Id;
                                     tidlist.Add(tid);
                                     UiApp.ActiveUIDocument.Selection.SetElementIds(new List<ElementId>());
                                     UiApp.ActiveUIDocument.Selection.SetElementIds(tidlist);
-                                    UiApp.ActiveUIDocument.ShowElements(familyInstance5.Id);
+                                    UiApp.ActiveUIDocument.ShowElements(familyInstance.Id);
                                 }
                                 else
                                 {
-                                    FamilyInstance familyInstance5 =
+                                    FamilyInstance familyInstance =
                                         doc.Create.NewFamilyInstance(new XYZ(0, 0, 0), csymbol,
                                             doc.ActiveView, StructuralType.NonStructural);
-                                    familyInstance5.Location.Move(connectionPoint);
-                                    Rotit(connectionPoint, direction, doc, familyInstance5.Id);
+                                    familyInstance.Location.Move(connectionPoint);
+                                    Rotit(connectionPoint, direction, doc, familyInstance.Id);
 
                                     if (!ElementUpdater1.sameDbl(connectionPoint.Z, lineEnd.Z))
                                     {
-                                        Rotit(porig, porigbx, doc, familyInstance5.Id);
-                                        Rotit(porig, axidir, doc, familyInstance5.Id);
+                                        Rotit(porig, porigbx, doc, familyInstance.Id);
+                                        Rotit(porig, axidir, doc, familyInstance.Id);
 
                                     }
 
-                                    OK = pushparam(familyInstance5, "ParentElementIdTrunk", PipeId.ToString(), "Set", itemMarkLookup);
+                                    OK = pushparam(familyInstance, "ParentElementIdTrunk", PipeId.ToString(), "Set", itemMarkLookup);
                                     if (!OK) { return false; }
-                                    OK = pushparam(familyInstance5, "Length", dblLen.ToString() + " mm", "SetValueString", itemMarkLookup);
+                                    OK = pushparam(familyInstance, "Length", dblLen.ToString() + " mm", "SetValueString", itemMarkLookup);
                                     if (!OK) { return false; }
                                     XYZ pend1 = line.Origin;
                                     XYZ pend2 = line.Evaluate(dblLen / 12 / 25.4, false);
                                     if (han == "1")
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Handed");
+                                        Parameter p = familyInstance.LookupParameter("Handed");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "Yes")
@@ -707,7 +707,7 @@ namespace RevitAddinJalvizoTrunking
                                     }
                                     else
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Handed");
+                                        Parameter p = familyInstance.LookupParameter("Handed");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "No")
@@ -717,10 +717,10 @@ namespace RevitAddinJalvizoTrunking
                                         }
                                     }
 
-                                    typ = ElementUpdater1.getconsMulti(familyInstance5.Id, doc, "Family");
+                                    typ = ElementUpdater1.getconsMulti(familyInstance.Id, doc, "Family");
                                     if (typ == "Flip")
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Flipped");
+                                        Parameter p = familyInstance.LookupParameter("Flipped");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "Yes")
@@ -731,7 +731,7 @@ namespace RevitAddinJalvizoTrunking
                                     }
                                     else
                                     {
-                                        Parameter p = familyInstance5.LookupParameter("Flipped");
+                                        Parameter p = familyInstance.LookupParameter("Flipped");
                                         if (p != null)
                                         {
                                             if (p.AsValueString() != "No")
@@ -742,62 +742,62 @@ namespace RevitAddinJalvizoTrunking
                                     }
 
 
-                                    Parameter Spec = familyInstance5.LookupParameter("Jalvizo Spec");
+                                    Parameter Spec = familyInstance.LookupParameter("Jalvizo Spec");
                                     if (Spec != null && Spec.AsString() != nm)
                                     {
                                         Spec.Set(nm);
                                     }
-                                    string frt4 = "";
-                                    string frt5 = "";
-                                    Parameter Spec2 = familyInstance5.LookupParameter("Jalvizo Spec");
+                                    string opts = "";
+                                    string nums = "";
+                                    Parameter Spec2 = familyInstance.LookupParameter("Jalvizo Spec");
 
                                     if (Spec2 != null && Spec2.HasValue)
                                     {
 
-                                        frt4 = Spec2.AsString().Split('-')[2];
-                                        frt5 = Spec2.AsString().Split('-')[1];
+                                        opts = Spec2.AsString().Split('-')[2];
+                                        nums = Spec2.AsString().Split('-')[1];
                                     }
-                                    if (frt4.Contains("F"))
+                                    if (opts.Contains("F"))
                                     {
-                                        Parameter Left1 = familyInstance5.LookupParameter("SecurityFittings");
-                                        if (Left1 != null)
+                                        Parameter sf = familyInstance.LookupParameter("SecurityFittings");
+                                        if (sf != null)
                                         {
-                                            if (Left1.AsValueString() == "No")
+                                            if (sf.AsValueString() == "No")
                                             {
-                                                Left1.Set(1);
+                                                sf.Set(1);
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        Parameter Left1 = familyInstance5.LookupParameter("SecurityFittings");
-                                        if (Left1 != null)
+                                        Parameter sf = familyInstance.LookupParameter("SecurityFittings");
+                                        if (sf != null)
                                         {
-                                            if (Left1.AsValueString() == "Yes")
+                                            if (sf.AsValueString() == "Yes")
                                             {
-                                                Left1.Set(0);
+                                                sf.Set(0);
                                             }
                                         }
                                     }
-                                    if (frt5.Contains("W"))
+                                    if (nums.Contains("W"))
                                     {
 
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_White", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_White", "CentreSection");
                                     }
-                                    else if (frt5.Contains("C"))
+                                    else if (nums.Contains("C"))
                                     {
 
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_Charcoal", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_Charcoal", "CentreSection");
                                     }
-                                    else if (frt5.Contains("G"))
+                                    else if (nums.Contains("G"))
                                     {
 
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_LightGrey", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_LightGrey", "CentreSection");
 
                                     }
                                     else
                                     {
-                                        AssignMassMaterial(familyInstance5, "Jalvizo_White", "CentreSection");
+                                        AssignMassMaterial(familyInstance, "Jalvizo_White", "CentreSection");
                                     }
                                     // Setting the remainder to zero ends the cutting loop after
                                     // the short piece has been placed.
@@ -806,11 +806,11 @@ namespace RevitAddinJalvizoTrunking
 
                                     CompatibilityMethods.ClearSelection2(UiApp.ActiveUIDocument.Selection);
                                     ICollection<ElementId> tidlist = new Collection<ElementId>();
-                                    ElementId tid = familyInstance5.Id;
+                                    ElementId tid = familyInstance.Id;
                                     tidlist.Add(tid);
                                     UiApp.ActiveUIDocument.Selection.SetElementIds(new List<ElementId>());
                                     UiApp.ActiveUIDocument.Selection.SetElementIds(tidlist);
-                                    UiApp.ActiveUIDocument.ShowElements(familyInstance5.Id);
+                                    UiApp.ActiveUIDocument.ShowElements(familyInstance.Id);
 
                                 }
                             }
