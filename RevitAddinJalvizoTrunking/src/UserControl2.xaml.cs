@@ -47,27 +47,27 @@ namespace RevitAddinJalvizoTrunking
 
             // Options
 
-            string OPT = "";
+            string opts = "";
             // The initial value is always replaced before it is saved.
-            string OPD = "000W";
-            string OPT1 = "0";  // DIV count
-            string OPT2 = "0";  // SC count
-            string OPT3 = "0";  // SCE Count
+            string nums = "000W";
+            string div = "0";  // DIV count
+            string sc = "0";  // SC count
+            string sce = "0";  // SCE Count
 
             // Opts letters always come in the fixed order S, D, C, E, F, T, M, G, and each appears
             // at most once. With nothing ticked, Opts is saved as an empty string. This line
             // assigns rather than appends, so SA must stay the first check.
-            if (SA.IsChecked == true) { OPT = "S"; }
+            if (SA.IsChecked == true) { opts = "S"; }
             // A count is written only when its box is ticked. An unticked box stores "0" even if
             // its spinner shows a number. "0." formats the spinner value as a whole number with no
             // decimal point.
-            if (DIV.IsChecked == true) { OPT += "D"; OPT1 = DIVNum.Value.ToString("0."); } else { OPT1 = "0"; }
-            if (SC.IsChecked == true) { OPT += "C"; OPT2 = SCNum.Value.ToString("0."); } else { OPT2 = "0"; }
-            if (SCE.IsChecked == true) { OPT += "E"; OPT3 = SCENum.Value.ToString("0."); } else { OPT3 = "0"; }
-            if (SF.IsChecked == true) { OPT += "F"; }
-            if (TOA.IsChecked == true) { OPT += "T"; }
-            if (AM.IsChecked == true) { OPT += "M"; }
-            if (DG.IsChecked == true) { OPT += "G"; }
+            if (DIV.IsChecked == true) { opts += "D"; div = DIVNum.Value.ToString("0."); } else { div = "0"; }
+            if (SC.IsChecked == true) { opts += "C"; sc = SCNum.Value.ToString("0."); } else { sc = "0"; }
+            if (SCE.IsChecked == true) { opts += "E"; sce = SCENum.Value.ToString("0."); } else { sce = "0"; }
+            if (SF.IsChecked == true) { opts += "F"; }
+            if (TOA.IsChecked == true) { opts += "T"; }
+            if (AM.IsChecked == true) { opts += "M"; }
+            if (DG.IsChecked == true) { opts += "G"; }
 
             // Colours
 
@@ -78,12 +78,12 @@ namespace RevitAddinJalvizoTrunking
             // Nums is always four characters: DIV count, SC count, SCE count, then the colour
             // letter. For example, DIV ticked at 4, SC and SCE unticked and G chosen gives "400G".
             // Each count is one digit only while every spinner maximum stays below 10.
-            OPD = OPT1 + OPT2 + OPT3 + ColChar;
+            nums = div + sc + sce + ColChar;
 
             // Both settings are assigned before DialogResult is set, so a caller that sees true
             // from ShowDialog can read the new values.
-            RevitAddinJalvizoTrunking.Properties.Settings.Default.Nums = OPD;
-            RevitAddinJalvizoTrunking.Properties.Settings.Default.Opts = OPT;
+            RevitAddinJalvizoTrunking.Properties.Settings.Default.Nums = nums;
+            RevitAddinJalvizoTrunking.Properties.Settings.Default.Opts = opts;
             // Setting DialogResult closes the window and makes ShowDialog return true.
             DialogResult = true;
         }
