@@ -470,7 +470,7 @@ namespace RevitAddinJalvizoTrunking
         /// <summary>
         /// Returns the first duct type whose name matches, or null.
         /// </summary>
-        private static DuctType GetFirstWallTypeNamed(Document doc, string name)
+        private static DuctType GetFirstDuctTypeNamed(Document doc, string name)
         {
             BuiltInParameter bip = BuiltInParameter.SYMBOL_NAME_PARAM;
 
@@ -691,11 +691,11 @@ namespace RevitAddinJalvizoTrunking
         }
 
         /// <summary>
-        /// Returns the first duct whose type parameter equals wallType's id, or null.
+        /// Returns the first duct whose type parameter equals ductType's id, or null.
         /// </summary>
-        private static Duct GetFirstWallUsingType2(
+        private static Duct GetFirstDuctUsingType2(
           Document doc,
-          DuctType wallType)
+          DuctType ductType)
         {
             BuiltInParameter bip
               = BuiltInParameter.ELEM_TYPE_PARAM;
@@ -709,7 +709,7 @@ namespace RevitAddinJalvizoTrunking
 
             FilterRule fRule
               = new FilterElementIdRule(
-                pvp, fnrv, wallType.Id);
+                pvp, fnrv, ductType.Id);
 
             ElementParameterFilter parameterFilter
               = new ElementParameterFilter(fRule);
@@ -725,7 +725,7 @@ namespace RevitAddinJalvizoTrunking
         /// <summary>
         /// Returns the first duct whose type is itmType, or null if none uses it.
         /// </summary>
-        private static Duct GetFirstWallUsingType(Document doc, DuctType itmType)
+        private static Duct GetFirstDuctUsingType(Document doc, DuctType itmType)
         {
             BuiltInParameter bip = BuiltInParameter.ELEM_TYPE_PARAM;
             BuiltInCategory bic = BuiltInCategory.OST_DuctCurves;
