@@ -365,7 +365,7 @@ namespace RevitAddinJalvizoTrunking
             string b = "0";
             string c = "0";
             string d = "0";
-            string sz = words[words.Length - 1].ToString();
+            string sz = words[words.Length - 1];
             string typey = words[0];
             UserControl3 uc = new UserControl3();
             System.Nullable<bool> dlgOwner = uc.ShowDialog();
@@ -450,7 +450,7 @@ namespace RevitAddinJalvizoTrunking
         private string swdlgold(string[] words)
         {
             string fa = "No";
-            string sz = words[words.Length - 1].ToString();
+            string sz = words[words.Length - 1];
             string typey = words[0];
             UserControl2 uc = new UserControl2();
             if (typey == "")

@@ -1736,7 +1736,7 @@ namespace RevitAddinJalvizoTrunking
         // number gains "FP135".
         if (ang != "" && Convert.ToDouble(ang) > 95)
         {
-          ptno = ptno + "FP" + ang.ToString();
+          ptno = ptno + "FP" + ang;
         }
         ptno = ptno + fm;
         if (opts.Contains('G'))

@@ -299,7 +299,7 @@ namespace RevitAddinJalvizoTrunking
                     {
                         // One joint is counted per full 3000 of length. For example, a length of
                         // 7500 gives 2 joints, and any length below 3000 gives none.
-                        int joints = (int)Math.Floor(Convert.ToDouble(len / (3000)));
+                        int joints = (int)Math.Floor(len / 3000);
                         if (joints > 0)
                         {
                             string njn = trknext;
@@ -315,7 +315,7 @@ namespace RevitAddinJalvizoTrunking
                             ExtApp.addclipsLen(id, doc, trknext, "(A)", joints, 3, "Duct", jdesc, njn);
                         }
                         //metreclips
-                        double metres = Math.Round((Convert.ToDouble(len / 3000)), 2);
+                        double metres = Math.Round(len / 3000, 2);
 
                         if (metres > 0)
                         {
@@ -338,7 +338,7 @@ namespace RevitAddinJalvizoTrunking
                             int divlength = Convert.ToInt16(glandnum) * divi;
                             // The divider quantity is length times the divider count, divided by
                             // the glandnum value. For example, 6000 × 2 / 3000 gives 4.
-                            double divnum = Math.Round((Convert.ToDouble((len * divi) / Convert.ToDouble(glandnum))), 2);
+                            double divnum = Math.Round((len * divi) / Convert.ToDouble(glandnum), 2);
                             // A part number of "None" means this range has no divider part.
                             if (divnum > 0 && glandnext != "None")
                             {
@@ -352,7 +352,7 @@ namespace RevitAddinJalvizoTrunking
                             // The screen quantity is length divided by 1000, times the gland
                             // count, divided by the screennum value. For example, 6000 / 1000 × 1
                             // / 3 gives 2.
-                            double scrnum = Math.Round((Convert.ToDouble(len / 1000 * glan / Convert.ToDouble(screennum))), 2);
+                            double scrnum = Math.Round(len / 1000 * glan / Convert.ToDouble(screennum), 2);
                             if (scrnum > 0 && screenext != "None")
                             {
                                 //cable screen clips
@@ -363,7 +363,7 @@ namespace RevitAddinJalvizoTrunking
                     else
                     //if not metric
                     {
-                        int joints = (int)Math.Floor(Convert.ToDouble(len / (3000)));
+                        int joints = (int)Math.Floor(len / 3000);
                         if (joints > 0)
                         {
                             string njn = trknext;
@@ -377,7 +377,7 @@ namespace RevitAddinJalvizoTrunking
                             ExtApp.addclipsLen(id, doc, trknext, "(A)", joints, 3, "Duct", jdesc, njn);
                         }
                         //meterclips
-                        double metres = Math.Round((Convert.ToDouble(len / 1000)), 2);
+                        double metres = Math.Round(len / 1000, 2);
 
                         if (metres > 0)
                         {
@@ -399,7 +399,7 @@ namespace RevitAddinJalvizoTrunking
                             // In this branch the divider quantity is length in metres times the
                             // divider count, without the glandnum divisor. For example, 6000 × 2
                             // gives 12.
-                            double divnum = Math.Round((Convert.ToDouble((len / 1000 * divi))), 2);
+                            double divnum = Math.Round(len / 1000 * divi, 2);
                             if (divnum > 0 && glandnext != "None")
                             {
                                 //divider clips
@@ -411,7 +411,7 @@ namespace RevitAddinJalvizoTrunking
                             int screenlength = Convert.ToInt16(screennum) * glan;
                             // In this branch the screen quantity is length divided by 1000, times
                             // the gland count. For example, 6000 gives 6 when glan is 1.
-                            double scrnum = Math.Round((Convert.ToDouble(len / 1000 * glan)), 2);
+                            double scrnum = Math.Round(len / 1000 * glan, 2);
                             if (scrnum > 0 && screenext != "None")
                             {
                                 //cable screen clips

@@ -1018,7 +1018,7 @@ namespace RevitAddinJalvizoTrunking
                 }
 
             }
-            _splitButton.CurrentButton = (Autodesk.Revit.UI.PushButton)pb[0];
+            _splitButton.CurrentButton = pb[0];
         }
         /// <summary>
         /// Method to Create ribbon elements
