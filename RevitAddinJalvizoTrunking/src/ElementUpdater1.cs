@@ -457,8 +457,8 @@ namespace RevitAddinJalvizoTrunking
               {
               if (szstr == "MT60")
               {
-                // Joint clips are added to connector indices 6 and 7, which are the two ends of
-                // the elbow layout.
+                // One joint clip for each end of the elbow; 6 and 7 only lift each clip that many
+                // thousandths of a foot above the fitting's point, so the two do not coincide.
                 ExtApp.addclipsLen(elem.Id, doc, "MT60J", "(A)", 1, 6, "Fitting", desc, nn);
                 ExtApp.addclipsLen(elem.Id, doc, "MT60J", "(A)", 1, 7, "Fitting", desc, nn);
               }
@@ -580,8 +580,8 @@ namespace RevitAddinJalvizoTrunking
           {
             if (words3[0] == "MT60")
             {
-              // Joint indices 4, 5 and 6 correspond to the first, second and third parts of the
-              // size string, that is, the left, right and branch ends.
+              // One joint clip for each part of the size string (the two main ends and the
+              // branch); 4, 5 and 6 only lift each clip that many thousandths of a foot.
               ExtApp.addclipsLen(id, doc, "MT60J", "(A)", 1, 4, "Fitting", tt1, p1jj);
             }
             if (words3[1] == "MT60")
