@@ -86,7 +86,7 @@ namespace FamilyManager2020v2
 
             var loadedFamily = IsRevitFamilyLoaded(uiApp);
             
-            var familyFolder = MyVars1.singleton.FamilyFolder;
+            var familyFile = MyVars1.singleton.FamilyFile;
             // For example, FamilyPath "C:\Lib" and FamilyName "Door" give "C:\Lib\Door.txt" and
             // "C:\Lib\Door.fm".
             var filepathIndex = MyVars1.singleton.FamilyPath + "\\" + MyVars1.singleton.FamilyName + ".txt";
@@ -335,7 +335,7 @@ namespace FamilyManager2020v2
                     // The family file is loaded only to read its type names. The transaction is
                     // rolled back, so the family does not stay in the project. If the load returns
                     // false, the list stays empty.
-                    if(document.LoadFamily(familyFolder, new familyloadoptions(), out family))
+                    if(document.LoadFamily(familyFile, new familyloadoptions(), out family))
                     {
                         var familySymbolIds = family.GetFamilySymbolIds();
                         foreach (var id in familySymbolIds)

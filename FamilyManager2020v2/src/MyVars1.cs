@@ -23,9 +23,9 @@ namespace FamilyManager2020v2
         public List<string> Types { get; set; }
         public String FamilyName { get; set; }
         public String FamilyPath { get; set; }
-        public String FamilyFolder { get; set; }
+        public String FamilyFile { get; set; }
         public String _family_folder { get; set; }
-        public String _family_path { get; set; }
+        public String _family_name { get; set; }
         public String ImagType { get; set; }
         public String DocType { get; set; }
         public String HideMnu { get; set; }

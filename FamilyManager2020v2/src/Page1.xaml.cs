@@ -448,14 +448,14 @@ namespace FamilyManager2020v2
 
 
             // The request handler reads these values, so they must be set before MakeRequest.
-            // FamilyFolder gets the full .rfa path and FamilyPath gets the folder.
+            // FamilyFile gets the full .rfa path and FamilyPath gets the folder.
             MyVars1.singleton._family_folder = selectedFolder;
-            MyVars1.singleton._family_path = fileName;
+            MyVars1.singleton._family_name = fileName;
 
             //Copy Path
             MyVars1.singleton.FamilyName = fileName;
             MyVars1.singleton.FamilyPath = selectedFolder;
-            MyVars1.singleton.FamilyFolder = selectedFolder + "\\" + fileName + ".rfa";
+            MyVars1.singleton.FamilyFile = selectedFolder + "\\" + fileName + ".rfa";
             MyVars1.singleton.mPoint = System.Windows.Forms.Cursor.Position;
 
             MakeRequest(RequestId.Select);

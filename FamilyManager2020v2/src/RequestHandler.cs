@@ -31,7 +31,7 @@ namespace FamilyManager2020v2
                 case RequestId.Select:
                     ElementId last = MyVars1.singleton.Symb;
                     MyVars1.singleton.Symb = null;
-                    LoadHelper.LoadInActiveDocuemnt(uiapp, new LoaderFileInfo { Path = MyVars1.singleton.FamilyFolder }, true, true);
+                    LoadHelper.LoadInActiveDocuemnt(uiapp, new LoaderFileInfo { Path = MyVars1.singleton.FamilyFile }, true, true);
                     string msg = "";
                     if (MyVars1.singleton.Symb != null)
                         ExtCmd2.Place(uiapp, ref msg);
